@@ -1,5 +1,4 @@
 using QUARALIX.GALVEFEN_App.DataAccess;
-using QUARALIX.GALVEFEN_App.Interaction;
 using QUARALIX.GALVEFEN_App.Utilities;
 using UnityEngine;
 

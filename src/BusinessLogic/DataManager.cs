@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using QUARALIX.GALVEFEN_App.BusinessLogic;
 using QUARALIX.GALVEFEN_App.DataAccess;
-using QUARALIX.GALVEFEN_App.DataAccess.StringTable;
+using static QUARALIX.GALVEFEN_App.DataAccess.StringTable;
 using QUARALIX.GALVEFEN_App.Utilities;
 
 namespace QUARALIX.GALVEFEN_App.BusinessLogic

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Google.ProtocolBuffers;
 using QUARALIX.GALVEFEN_App.Utilities;
 using UnityEngine;
 

@@ -5,9 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
-using QUARALIX.GALVEFEN_App.Presentation;
 using QUARALIX.GALVEFEN_App.Utilities;
-using QUARALIX.GALVEFEN_App.CapturePanoramaService;
 
 
 namespace QUARALIX.GALVEFEN_App.DataAccess

@@ -1,4 +1,4 @@
-using QUARALIX.GALVEFEN_App.UI.Scripts.Enums;
+using static QUARALIX.GALVEFEN_App.UI.Scripts.Enums;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;

@@ -1,8 +1,6 @@
 using QUARALIX.GALVEFEN_App.BusinessLogic;
 using QUARALIX.GALVEFEN_App.DataAccess;
-using QUARALIX.GALVEFEN_App.DataAccess.Services;
-using QUARALIX.GALVEFEN_App.DataAccess.StringTable;
-using QUARALIX.GALVEFEN_App.Interfaces.ALF;
+using static QUARALIX.GALVEFEN_App.DataAccess.StringTable;
 using QUARALIX.GALVEFEN_App.SystemAccess;
 using QUARALIX.GALVEFEN_App.Utilities;
 using System;
@@ -211,7 +209,7 @@ namespace QUARALIX.GALVEFEN_App.UI.Scripts
 
         public event Action OnContentViewUpdated;
 
-		public event Action<QUARALIX.GALVEFEN_App.Interfaces.ALF.Enums.View> OnViewUpdating;
+		public event Action<Enums.View> OnViewUpdating;
 
         public event Action OnPopupViewUpdated;
 

@@ -1,4 +1,3 @@
-using QUARALIX.GALVEFEN_App.UI.Animation;
 using UnityEngine;
 
 namespace QUARALIX.GALVEFEN_App.UI.Scripts

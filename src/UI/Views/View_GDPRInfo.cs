@@ -7,9 +7,8 @@ using QUARALIX.GALVEFEN_App.BusinessLogic;
 using QUARALIX.GALVEFEN_App.Utilities;
 using QUARALIX.GALVEFEN_App.UI.UIComponents;
 using QUARALIX.GALVEFEN_App.SystemAccess;
-using YourVRExperience.VR.Core;
 using QUARALIX.GALVEFEN_App.DataAccess;
-using QUARALIX.GALVEFEN_App.DataAccess.StringTable;
+using static QUARALIX.GALVEFEN_App.DataAccess.StringTable;
 
 namespace QUARALIX.GALVEFEN_App.UI.Views
 {

@@ -4,9 +4,8 @@ using UnityEngine.UI;
 using QUARALIX.GALVEFEN_App.UI.Scripts;
 using QUARALIX.GALVEFEN_App.BusinessLogic;
 using QUARALIX.GALVEFEN_App.Utilities;
-using YourVRExperience.VR.Core;
 using QUARALIX.GALVEFEN_App.DataAccess;
-using QUARALIX.GALVEFEN_App.DataAccess.StringTable;
+using static QUARALIX.GALVEFEN_App.DataAccess.StringTable;
 
 namespace QUARALIX.GALVEFEN_App.UI.Views
 {

@@ -3,7 +3,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using QUARALIX.GALVEFEN_App.UI.Scripts;
 using QUARALIX.GALVEFEN_App.Utilities;
-using YourVRExperience.VR.Core;
 
 namespace QUARALIX.GALVEFEN_App.UI.Views
 {

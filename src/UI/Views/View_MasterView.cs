@@ -5,7 +5,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using QUARALIX.GALVEFEN_App.SystemAccess;
 using QUARALIX.GALVEFEN_App.UI.Scripts;
-using YourVRExperience.VR.Core;
 using QUARALIX.GALVEFEN_App.DataAccess;
 using QUARALIX.GALVEFEN_App.BusinessLogic;
 

@@ -5,9 +5,8 @@ using QUARALIX.GALVEFEN_App.UI.Scripts;
 using QUARALIX.GALVEFEN_App.BusinessLogic;
 using QUARALIX.GALVEFEN_App.Utilities;
 using QUARALIX.GALVEFEN_App.UI.UIComponents;
-using YourVRExperience.VR.Core;
 using QUARALIX.GALVEFEN_App.DataAccess;
-using QUARALIX.GALVEFEN_App.DataAccess.StringTable;
+using static QUARALIX.GALVEFEN_App.DataAccess.StringTable;
 
 namespace QUARALIX.GALVEFEN_App.UI.Views
 {

@@ -3,9 +3,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using QUARALIX.GALVEFEN_App.UI.Scripts;
 using QUARALIX.GALVEFEN_App.BusinessLogic;
-using YourVRExperience.VR.Core;
 using QUARALIX.GALVEFEN_App.DataAccess;
-using QUARALIX.GALVEFEN_App.DataAccess.StringTable;
+using static QUARALIX.GALVEFEN_App.DataAccess.StringTable;
 
 namespace QUARALIX.GALVEFEN_App.UI.Views
 {
