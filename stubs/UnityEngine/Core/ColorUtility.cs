@@ -1,0 +1,51 @@
+// Stand-in for Unity's ColorUtility: HTML colour strings ("#RGB", "#RRGGBB", "#RRGGBBAA", names) to and from Color.
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public static class ColorUtility
+    {
+        private static readonly Dictionary<string, string> names = new Dictionary<string, string>
+        {
+            { "red", "FF0000" }, { "cyan", "00FFFF" }, { "blue", "0000FF" }, { "darkblue", "0000A0" },
+            { "lightblue", "ADD8E6" }, { "purple", "800080" }, { "yellow", "FFFF00" }, { "lime", "00FF00" },
+            { "fuchsia", "FF00FF" }, { "white", "FFFFFF" }, { "silver", "C0C0C0" }, { "grey", "808080" },
+            { "gray", "808080" }, { "black", "000000" }, { "orange", "FFA500" }, { "brown", "A52A2A" },
+            { "maroon", "800000" }, { "green", "008000" }, { "olive", "808000" }, { "navy", "000080" },
+            { "teal", "008080" }, { "aqua", "00FFFF" }, { "magenta", "FF00FF" }
+        };
+
+        public static bool TryParseHtmlString(string htmlString, out Color color)
+        {
+            color = default(Color);
+            if (string.IsNullOrEmpty(htmlString))
+                return false;
+            string hex;
+            if (htmlString[0] == '#')
+                hex = htmlString.Substring(1);
+            else if (!names.TryGetValue(htmlString.ToLowerInvariant(), out hex))
+                return false;
+            if (hex.Length == 3 || hex.Length == 4)
+            {
+                string wide = string.Empty;
+                foreach (char c in hex)
+                    wide += new string(c, 2);
+                hex = wide;
+            }
+            uint value;
+            if ((hex.Length != 6 && hex.Length != 8) || !uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value))
+                return false;
+            if (hex.Length == 6)
+                value = (value << 8) | 0xFF;
+            color = new Color32((byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value);
+            return true;
+        }
+
+        public static string ToHtmlStringRGBA(Color color)
+        {
+            Color32 c = color;
+            return string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for Unity's UnityEngine.XR.XRSettings: no headset is driven; it keeps which device is loaded and
+// whether XR rendering is on (only possible while a device is loaded).
+namespace UnityEngine.XR
+{
+    public static class XRSettings
+    {
+        private static bool xrEnabled;
+
+        public static string loadedDeviceName { get; private set; } = string.Empty;
+
+        public static bool enabled
+        {
+            get { return xrEnabled; }
+            set { xrEnabled = value && loadedDeviceName.Length > 0; }
+        }
+
+        public static void LoadDeviceByName(string deviceName)
+        {
+            loadedDeviceName = deviceName ?? string.Empty;
+            enabled = xrEnabled;
+        }
+    }
+}
