@@ -40,6 +40,7 @@ namespace Host
                 }
                 Console.Write(MainScene.Screen());
             }
+            Engine.Quit();
             return 0;
         }
     }

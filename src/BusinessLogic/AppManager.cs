@@ -36,8 +36,7 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
         public bool IsQuitting { get; private set; }
 
         /// <summary>
-        /// Shows the quit screen through OnQuittingApp, then quits after Config.QUIT_DELAY. A clean
-        /// quit clears the running flag that HandleCrash checks.
+        /// Shows the quit screen through OnQuittingApp, then quits after Config.QUIT_DELAY.
         /// </summary>
         public void Quit()
         {
@@ -55,8 +54,15 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
         private IEnumerator QuitDelayed()
         {
             yield return new WaitForSeconds(Config.QUIT_DELAY);
-            SysDataStore.AppRunning = false;
             Application.Quit();
+        }
+
+        /// <summary>
+        /// A clean end of the app clears the running flag that HandleCrash checks.
+        /// </summary>
+        private void OnApplicationQuit()
+        {
+            SysDataStore.AppRunning = false;
         }
 
         /// <summary>

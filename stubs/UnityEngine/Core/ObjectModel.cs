@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine.StandIn
 {
-    internal enum LifeCycle { Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy }
+    internal enum LifeCycle { Awake, OnEnable, Start, FixedUpdate, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit }
 
     public static partial class Engine
     {

@@ -99,6 +99,12 @@ namespace UnityEngine.StandIn
             keysDown.Clear();
         }
 
+        /// <summary>The player closes: every started behaviour gets OnApplicationQuit.</summary>
+        public static void Quit()
+        {
+            RunMessage(LifeCycle.OnApplicationQuit);
+        }
+
         private static HashSet<string> keysPressed = new HashSet<string>();
         private static HashSet<string> keysDown = new HashSet<string>();
         private static readonly HashSet<string> keysHeld = new HashSet<string>();
