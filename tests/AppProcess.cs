@@ -16,12 +16,22 @@ namespace Tests
     /// </summary>
     public class AppProcess
     {
+        public const string Master = "ContentLayer/View_MasterView";
+        public const string Content = Master + "/ChildViewContainer/";
+        public static readonly string[] AcceptTerms = { "click PopupLayer/View_GDPRInfo chkAccept_Selected", "click PopupLayer/View_GDPRInfo btnOk_Clicked", "wait 2" };
+        public static readonly string[] OpenSystemMenu = { "click " + Master + " btnAppSystemMenu_Clicked", "click " + Master + " btnAppSystemMenu_Clicked" };
+
         public string Output { get; private set; }
         public List<string> Screens { get; private set; }
 
         public static string NewDataFolder()
         {
             return Directory.CreateTempSubdirectory("app-data-").FullName;
+        }
+
+        public static string[] Steps(params object[] parts)
+        {
+            return parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
         }
 
         public static AppProcess Run(string dataFolder, string standinHosts, params string[] commands)

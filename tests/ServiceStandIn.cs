@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
@@ -13,6 +14,9 @@ namespace Tests
     public sealed class ServiceStandIn : IDisposable
     {
         private Process process;
+
+        /// <summary>The request lines the service printed ("GET /path 200").</summary>
+        public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
 
         public int Port { get; private set; }
         public string ReceivedFolder { get; private set; }
@@ -40,7 +44,7 @@ namespace Tests
             start.ArgumentList.Add("--received");
             start.ArgumentList.Add(ReceivedFolder);
             process = Process.Start(start);
-            process.OutputDataReceived += (sender, e) => { };
+            process.OutputDataReceived += (sender, e) => { if (e.Data != null) Requests.Enqueue(e.Data); };
             process.BeginOutputReadLine();
 
             for (int i = 0; i < 300; i++)
