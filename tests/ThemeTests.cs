@@ -76,9 +76,9 @@ namespace Tests
 
             Assert.Contains(List + "/lblCatalogLinkText: \"Katalog\"", run.Screens[3]);
             Assert.Contains(Content + "View_ProjectIdInput/lblMyHouseLinkText: \"Mein Haus\"", run.Screens[6]);
-            Assert.Contains("[OpenURL] https://www.example.com/nordlicht\n", run.Output);
+            Assert.Contains("[InAppBrowser] https://www.example.com/nordlicht\n", run.Output);
             Assert.Contains("[OpenURL] https://www.example.com/nordlicht/katalog", run.Output);
-            Assert.Contains("[OpenURL] https://www.example.com/nordlicht/mein-haus", run.Output);
+            Assert.Contains("[InAppBrowser] https://www.example.com/nordlicht/mein-haus", run.Output);
         }
 
         [Fact]

@@ -809,7 +809,8 @@ namespace QUARALIX.GALVEFEN_App.UI.Scripts
 
 		public void OpenCustomizedWebsite()
 		{
-			BrowserAccess.OpenExternalBrowser( PresentationManager.Theme.WebsiteURL );
+			if ( PresentationManager.Theme.BrowseWebsiteInApp ) BrowserAccess.OpenInAppBrowser( PresentationManager.Theme.WebsiteURL );
+			else BrowserAccess.OpenExternalBrowser( PresentationManager.Theme.WebsiteURL );
 		}
 
 		public void OpenOnlineCatalog()
@@ -826,12 +827,14 @@ namespace QUARALIX.GALVEFEN_App.UI.Scripts
 				url = PresentationManager.Theme.CatalogURL;
 			}
 
-			BrowserAccess.OpenExternalBrowser( url );
+			if ( PresentationManager.Theme.BrowseCatalogInApp ) BrowserAccess.OpenInAppBrowser( url );
+			else BrowserAccess.OpenExternalBrowser( url );
 		}
 
 		public void OpenMyHouse()
 		{
-			BrowserAccess.OpenExternalBrowser( PresentationManager.Theme.MyHouseURL );
+			if ( PresentationManager.Theme.BrowseMyHouseURLInApp ) BrowserAccess.OpenInAppBrowser( PresentationManager.Theme.MyHouseURL );
+			else BrowserAccess.OpenExternalBrowser( PresentationManager.Theme.MyHouseURL );
 		}
 
 		public void OpenUpdateWebsite()
