@@ -84,7 +84,8 @@ namespace QUARALIX.GALVEFEN_App.UI.UIComponents
                 appManager.NegativeUserExperienceConfirmed = appManager.NegativeUserExperience;
                 Config.bForceDisplayAppFeedbackDialog = false;
             }
-            gameObject.SetActive(false);
+            // Destroyed, not hidden: a hidden row would still count in the list's child-count check.
+            Destroy(gameObject);
         }
     }
 }

@@ -50,6 +50,13 @@ namespace UnityEngine.UI
         [SerializeField] private bool m_IsOn;
 
         public bool isOn { get { return m_IsOn; } set { m_IsOn = value; } }
+
+        /// <summary>A tap on the toggle flips it.</summary>
+        public void OnPointerClick(PointerEventData eventData)
+        {
+            if (interactable)
+                isOn = !isOn;
+        }
     }
 
     public class Slider : Selectable
