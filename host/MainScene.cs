@@ -13,6 +13,7 @@ using QUARALIX.GALVEFEN_App.UI.Scenes;
 using QUARALIX.GALVEFEN_App.UI.Scripts;
 using QUARALIX.GALVEFEN_App.UI.UIComponents;
 using QUARALIX.GALVEFEN_App.UI.Views.Development;
+using QUARALIX.GALVEFEN_App.VR.Scripts;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
@@ -33,6 +34,8 @@ namespace Host
             // What the prefabs carry that the stand-in's blank placeholders can't know.
             Engine.PrefabComponents["View_Projects.projectListItem"] = new[] { typeof(TouchProjectListItem) };
             Engine.PrefabComponents["View_MasterView.lblAppInfo"] = new[] { typeof(Text) };
+            Engine.PrefabComponents["View_Project.btnStartVR"] = Engine.PrefabComponents["View_Project.btnCapturedPanorams"] = new[] { typeof(Button) };
+            Engine.PrefabComponents["View_Debug.DebugPanel"] = new[] { typeof(AppProfiler), typeof(UserExperienceDisplay) };
             foreach (string prefab in new[] { "View_Projects.projectListItem", "View_Projects.appFeedbackListItem", "StyleList.styleListItem",
                 "StyleList.dotListItem", "View_StyleSwitch.styleListItem", "View_StyleSwitch.dotListItem" })
             {
@@ -40,6 +43,21 @@ namespace Host
             }
             Engine.PrefabAssets["View_GDPRInfo.textAsset"] = "GDPRInfo";
             Engine.PrefabAssets["View_SafetyInfo.safetyInfoTextAsset"] = "SafetyInfo";
+            // The walkthrough views and their viewer prefabs (touch: capture camera; VR: live panorama).
+            Engine.PrefabComponents["View_ProjectWalkthrough_Touch"] = new[] { typeof(ProjectWalkthroughProfiler), typeof(ViewerIdleRotator) };
+            Engine.PrefabComponents["View_ProjectWalkthrough_Touch/Minimap"] = new[] { typeof(Minimap) };
+            Engine.PrefabComponents["View_ProjectWalkthrough_VR"] = new[] { typeof(ProjectWalkthroughProfiler) };
+            Engine.PrefabComponents["View_ProjectWalkthrough_Touch.VRViewerPrefab"] = new[] { typeof(TouchMovementHandler), typeof(VRHUD) };
+            Engine.PrefabComponents["View_ProjectWalkthrough_Touch.VRViewerPrefab/Camera"] = new[] { typeof(PanoramaCaptureCamScript) };
+            Engine.PrefabComponents["View_ProjectWalkthrough_VR.VRViewerPrefab"] = new[] { typeof(VRMovementHandler), typeof(LivePanorama), typeof(VRHUD) };
+            Engine.PrefabComponents["View_ProjectWalkthrough_VR.VRViewerPrefab/Camera"] = new[] { typeof(Camera) };
+            Engine.PrefabComponents["LivePanorama.panoramaSpherePrefab"] = new[] { typeof(MeshRenderer) };
+            Engine.PrefabFields.UnionWith(new[] { "View_ProjectWalkthrough_Touch.VRViewerPrefab", "View_ProjectWalkthrough_VR.VRViewerPrefab", "LivePanorama.panoramaSpherePrefab" });
+            Engine.PrefabAssets["PanoramaSceneScript.PanoramicSkyboxMaterial"] = Engine.PrefabAssets["PanoramaSceneScript.CubemapSkyboxMaterial"] = "M_Skybox";
+            Engine.DeclaredScenes["PanoramaScene"] = () => new GameObject("PanoramaScene").AddComponent<PanoramaSceneScript>();
+            Engine.PrefabLinks["StyleList.styleListContent"] = owner => owner.GetComponent<ScrollRect>().content;
+            Engine.PrefabAssets["ReferencedResources.sprites"] = "000101-0-minimap,000101-1-minimap,000102-0-minimap,000201-0-minimap";
+            new GameObject("ReferencedResources").AddComponent<ReferencedResources>();
 
             new GameObject("_Process").AddComponent<_Process>();
 
@@ -84,7 +102,7 @@ namespace Host
             switch (words[0])
             {
                 case "click":
-                    Vector2 delta = words.Length >= 5 ? new Vector2(Number(words[3]), Number(words[4])) : Vector2.zero;
+                    Vector2 delta = words.Length >= 4 ? new Vector2(Number(words[3]), words.Length >= 5 ? Number(words[4]) : 0) : Vector2.zero;
                     Click(Find(words[1]), words[2], delta);
                     break;
                 case "type":
@@ -120,8 +138,8 @@ namespace Host
                 MethodInfo method = component.GetType().GetMethod(methodName, BindingFlags.Public | BindingFlags.Instance);
                 if (method == null)
                     continue;
-                object[] arguments = method.GetParameters().Length == 0 ? new object[0]
-                    : new object[] { new PointerEventData(EventSystem.current) { delta = delta } };
+                object[] arguments = method.GetParameters().Select(p => p.ParameterType == typeof(int) ? (object)(int)delta.x
+                    : new PointerEventData(EventSystem.current) { delta = delta }).ToArray();
                 method.Invoke(component, arguments);
                 return;
             }
@@ -190,6 +208,16 @@ namespace Host
             InputField input = transform.GetComponent<InputField>();
             if (input != null)
                 screen.AppendLine(path + " [input]: \"" + input.text + "\"");
+            Toggle toggle = transform.GetComponent<Toggle>();
+            if (toggle != null)
+                screen.AppendLine(path + " [toggle]: " + (toggle.isOn ? "on" : "off"));
+            if (transform.GetComponent<Button>() != null)
+                screen.AppendLine(path + " [button]");
+            Material material = transform.GetComponent<Renderer>()?.sharedMaterial;
+            if (material != null)
+                screen.AppendLine(path + " [material]: " + material.name + " #" + ColorUtility.ToHtmlStringRGBA(material.color) + (material.mainTexture != null ? " " + (material.mainTexture.name.Length > 0 ? material.mainTexture.name : material.mainTexture.GetType().Name) : string.Empty));
+            if (transform.GetComponent<CharacterController>() != null)
+                screen.AppendLine(path + " [viewer]: at " + transform.position + " yaw " + transform.eulerAngles.y.ToString("F0", CultureInfo.InvariantCulture));
 
             List<string> handlers = transform.GetComponents<MonoBehaviour>()
                 .SelectMany(c => c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))

@@ -164,7 +164,7 @@ namespace QUARALIX.GALVEFEN_App.UI.Views
 
         private void ApplyError(Str error)
         {
-            if (!this.IsUnloading)
+            if (this.IsUnloading)
                 return;
 
             this.curError = error;

@@ -77,6 +77,7 @@ namespace UnityEngine.StandIn
                         AddComponent(go, required);
             Component c = CreateComponent(go, type);
             FillPrefabData(c);
+            AddCarried(go, type.Name);
             if (c is Behaviour b && go.activeInHierarchy)
                 Awaken(b);
             return c;

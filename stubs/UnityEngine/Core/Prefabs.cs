@@ -77,6 +77,15 @@ namespace UnityEngine.StandIn
             Type t = f.FieldType;
             if (t == typeof(string))
                 return string.Empty;
+            string assets;
+            if (t.IsArray && PrefabAssets.TryGetValue(f.DeclaringType.Name + "." + f.Name, out assets))
+            {
+                string[] names = assets.Split(',');
+                Array loaded = Array.CreateInstance(t.GetElementType(), names.Length);
+                for (int i = 0; i < names.Length; i++)
+                    loaded.SetValue(Resources.Load(names[i], t.GetElementType()), i);
+                return loaded;
+            }
             if (t.IsArray)
                 return Array.CreateInstance(t.GetElementType(), 0);
             if (!typeof(Object).IsAssignableFrom(t))
@@ -84,19 +93,21 @@ namespace UnityEngine.StandIn
                     ? null : Activator.CreateInstance(t, true);
             if (f.IsDefined(typeof(HideInInspector), false))
                 return null;
-            string key = f.DeclaringType.Name + "." + f.Name;
-            if (t == typeof(GameObject) || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !typesBeingFilled.Contains(t)))
+            string key = owner.GetType().Name + "." + f.Name;
+            if (!PrefabFields.Contains(key) && !PrefabComponents.ContainsKey(key))
+                key = f.DeclaringType.Name + "." + f.Name;
+            Func<Component, object> link;
+            if (PrefabLinks.TryGetValue(key, out link))
+                return link(owner);
+            if (t == typeof(GameObject) || (t == typeof(Object) && PrefabFields.Contains(key))
+                || (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && !typesBeingFilled.Contains(t)))
             {
                 GameObject child = new GameObject(f.Name);
                 child.isPrefab = PrefabFields.Contains(key);
                 child.activeSelfValue = !child.isPrefab;
                 child.transform.SetParent(owner.transform, false);
-                Component component = t == typeof(GameObject) ? null : child.AddComponent(t);
-                Type[] extra;
-                if (PrefabComponents.TryGetValue(key, out extra))
-                    foreach (Type e in extra)
-                        if (child.GetComponent(e) == null && !typesBeingFilled.Contains(e))
-                            child.AddComponent(e);
+                Component component = typeof(Component).IsAssignableFrom(t) ? child.AddComponent(t) : null;
+                AddCarried(child, key);
                 return component == null ? (object)child : component;
             }
             string resource;
@@ -111,6 +122,28 @@ namespace UnityEngine.StandIn
             return null;
         }
 
+        /// <summary>
+        /// Adds what the host's table says a prefab object carries: PrefabComponents[key] on it, and for
+        /// each "key/Name" entry a child of that name with its own entries. A component's own type name is
+        /// the key for the object it is added to.
+        /// </summary>
+        internal static void AddCarried(GameObject go, string key)
+        {
+            Type[] extra;
+            if (PrefabComponents.TryGetValue(key, out extra))
+                foreach (Type e in extra)
+                    if (go.GetComponent(e) == null && (typesBeingFilled == null || !typesBeingFilled.Contains(e)))
+                        go.AddComponent(e);
+            foreach (string childKey in new List<string>(PrefabComponents.Keys))
+            {
+                if (!childKey.StartsWith(key + "/") || childKey.IndexOf('/', key.Length + 1) >= 0)
+                    continue;
+                GameObject child = new GameObject(childKey.Substring(key.Length + 1));
+                child.transform.SetParent(go.transform, false);
+                AddCarried(child, childKey);
+            }
+        }
+
         internal static Object Clone(Object original, Transform parent)
         {
             if (original is GameObject || original is Component)
@@ -119,6 +152,8 @@ namespace UnityEngine.StandIn
                 GameObject source = original as GameObject ?? ((Component)original).gameObject;
                 GameObject root = CopyTree(source, map);
                 root.name = source.name + "(Clone)";
+                root.activeSelfValue = source.activeSelfValue || source.isPrefab;
+                root.isPrefab = false;
                 foreach (KeyValuePair<Object, Object> pair in map)
                     if (pair.Key is Component && !(pair.Key is Transform))
                         CopyFields(pair.Key, pair.Value, map);
@@ -139,7 +174,8 @@ namespace UnityEngine.StandIn
         private static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)
         {
             GameObject go = new GameObject(source.name);
-            go.activeSelfValue = source.activeSelfValue || source.isPrefab;
+            go.activeSelfValue = source.activeSelfValue;
+            go.isPrefab = source.isPrefab;
             go.tag = source.tag;
             go.layer = source.layer;
             map[source] = go;

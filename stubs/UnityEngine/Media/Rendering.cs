@@ -65,7 +65,8 @@ namespace UnityEngine
         private bool ownsMaterial;
 
         public int lightmapIndex { get; set; } = -1;
-        public Material sharedMaterial { get; set; }
+        /// <summary>A new renderer carries a blank material, as a prefab's or bundle's renderer carries its own.</summary>
+        public Material sharedMaterial { get; set; } = new Material((Shader)null) { name = "Default-Material" };
 
         public Material material
         {

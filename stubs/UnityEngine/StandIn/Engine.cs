@@ -19,16 +19,23 @@ namespace UnityEngine.StandIn
         public static string ResourcesPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources");
 
         /// <summary>
-        /// Components a prefab placeholder must carry, by "DeclaringTypeName.fieldName"
-        /// (e.g. "View_Projects.projectListItem" -> TouchProjectListItem). The host fills it.
+        /// Components a prefab placeholder must carry, by "DeclaringTypeName.fieldName" (or "OwnerTypeName.fieldName"
+        /// where subclasses differ), e.g. "View_Projects.projectListItem" -> TouchProjectListItem; by a component's
+        /// type name for the object it is on; "key/Name" adds a child of that name. The host fills it.
         /// </summary>
         public static readonly Dictionary<string, Type[]> PrefabComponents = new Dictionary<string, Type[]>();
 
         /// <summary>
         /// Resources an asset field of a prefab carries, by "DeclaringTypeName.fieldName"
-        /// (e.g. "View_GDPRInfo.textAsset" -> "GDPRInfo"). The host fills it.
+        /// (e.g. "View_GDPRInfo.textAsset" -> "GDPRInfo"; an array field takes a comma-separated list). The host fills it.
         /// </summary>
         public static readonly Dictionary<string, string> PrefabAssets = new Dictionary<string, string>();
+
+        /// <summary>
+        /// Fields ("DeclaringTypeName.fieldName") that a prefab points at an object another component of it
+        /// already holds (e.g. a pager's ScrollRect.content); the function gets the field's owner. The host fills it.
+        /// </summary>
+        public static readonly Dictionary<string, Func<Component, object>> PrefabLinks = new Dictionary<string, Func<Component, object>>();
 
         /// <summary>
         /// Fields ("DeclaringTypeName.fieldName") that hold a prefab to instantiate rather than a
