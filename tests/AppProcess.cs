@@ -41,6 +41,11 @@ namespace Tests
 
         public static AppProcess RunWithLink(string dataFolder, string standinHosts, string deepLink, params string[] commands)
         {
+            return Start(dataFolder, standinHosts, deepLink, false, commands);
+        }
+
+        public static AppProcess Start(string dataFolder, string standinHosts, string deepLink, bool offline, string[] commands)
+        {
             var start = new ProcessStartInfo("dotnet")
             {
                 RedirectStandardInput = true,
@@ -57,6 +62,7 @@ namespace Tests
                 start.ArgumentList.Add(deepLink);
             }
             start.Environment["STANDIN_HOSTS"] = standinHosts ?? string.Empty;
+            start.Environment["STANDIN_OFFLINE"] = offline ? "1" : "0";
 
             using (Process process = Process.Start(start))
             {

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 using static Tests.AppProcess;
 
@@ -91,7 +92,7 @@ namespace Tests
         }
 
         [Fact]
-        public void WithoutTheServiceTheConnectionErrorIsShown()
+        public void WithoutTheServiceTheConnectionErrorIsShown_OfflineNextRetries()
         {
             string data = NewDataFolder();
             Run(data, service.StandinHosts, Open("102", "K7Q4"));
@@ -103,6 +104,14 @@ namespace Tests
             Assert.Contains(Load + "/lblError: \"", run.Screens[5]);
             Assert.Contains("Verbindung", run.Screens[5].Substring(run.Screens[5].IndexOf("lblError")));
             Assert.DoesNotContain("SceneLayer: View_ProjectWalkthrough", run.Output);
+
+            var offline = Start(data, dead, null, true, new[] { "wait 2", "click SystemLayer/View_SystemMessage btnOk_Click",
+                $"click {Content}View_Projects/scrollRect/Content/projectListItem(Clone) OnItemClicked", $"click {Project} btnStart3D_Clicked", "wait 1",
+                $"click {Load} btnNext_Clicked", "wait 1" });
+            Assert.Contains(Load + "/lblError: \"Der Projekt-Download wurde unterbrochen.", offline.Screens[5]);
+            Assert.DoesNotContain("lblError", offline.Screens[6]);
+            Assert.Equal(2, offline.Output.Split('\n').Count(line => line.Contains("NotReachable") && line.Contains("/api/AssetBundle/Project/")));
+            Assert.Contains(Load + "/lblError: \"Der Projekt-Download wurde unterbrochen.", offline.Screens[7]);
         }
     }
 }

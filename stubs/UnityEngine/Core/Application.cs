@@ -53,9 +53,14 @@ namespace UnityEngine
 
         public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
 
+        /// <summary>The machine's network state; the setting STANDIN_OFFLINE=1 plays a device without network.</summary>
         public static NetworkReachability internetReachability
         {
-            get { return NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
+            get
+            {
+                bool online = Environment.GetEnvironmentVariable("STANDIN_OFFLINE") != "1" && NetworkInterface.GetIsNetworkAvailable();
+                return online ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
+            }
         }
 
         public static void OpenURL(string url)
