@@ -44,7 +44,7 @@ namespace Tests
             Assert.Contains("text: \"Bitte einen Text eingeben und/oder \"Fehlermeldungen anhängen\" wählen.\"", run.Screens[10]);
             Assert.Contains("ContentLayer: View_MasterView > View_Projects", run.Screens[12]);
             Assert.Contains("text: \"Vielen Dank für das Feedback.\"", run.Screens[12]);
-            Assert.Contains("=Schöne App", ReceivedSince(before, "PostFeedback"));
+            Assert.Contains("=[[anna@example.com]]\nSchöne App", ReceivedSince(before, "PostFeedback"));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Xunit;
@@ -25,10 +26,12 @@ namespace Tests
         }
 
         [Fact]
-        public void ClearCache_LogsOutAndDeletesTheStoredFiles()
+        public void ClearCache_LogsOutAndDeletesTheStoredFiles_ACrashAfterItIsStillSeen()
         {
             string data = NewDataFolder();
-            var run = Run(data, service.StandinHosts, Steps(AcceptTerms, OpenSystemMenu, LoginAnna, OpenSystemMenu, "click " + Menu + " btnClearCache_Clicked"));
+            string[] uploads = Directory.GetDirectories(service.ReceivedFolder, "*-UploadLogFiles");
+            var run = Run(data, service.StandinHosts, Steps(AcceptTerms, OpenSystemMenu, LoginAnna, OpenSystemMenu, "click " + Menu + " btnClearCache_Clicked",
+                OpenSystemMenu, "click " + Menu + " btnForceCrash_Clicked", "wait 1"));
 
             Assert.DoesNotContain(Menu + "/lblFullAppInfo", run.Screens[5]);
             Assert.Contains(Projects + "[3]/txtProjectName", run.Screens[9]);
@@ -37,6 +40,9 @@ namespace Tests
             Assert.DoesNotContain("projectListItem", run.Screens[12]);
             Assert.False(File.Exists(Path.Combine(data, "UserDataStore.json")));
             Assert.DoesNotContain("App Info", File.ReadAllText(Path.Combine(data, "log.txt")));
+
+            Run(data, service.StandinHosts);
+            Assert.Single(Directory.GetDirectories(service.ReceivedFolder, "*-UploadLogFiles").Except(uploads));
         }
 
         [Fact]

@@ -216,6 +216,8 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
 
             FileSystem.DeleteAllDataFiles();
             FileSystem.DeleteWebAssets();
+            // The app still runs: its running flag stays stored, so a later crash is seen.
+            SysDataStore.AppRunning = true;
 
             // Marks the list for reloading, so the next automatic refresh goes to the server right
             // away.

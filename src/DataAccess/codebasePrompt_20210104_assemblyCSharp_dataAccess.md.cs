@@ -277,9 +277,9 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
 
                 if (!string.IsNullOrEmpty(data.text))
                 {
-                    // The text is posted under an empty field name, so the body is "=text". A
-                    // plain-string [FromBody] binding reads exactly that form.
-                    form.AddField(string.Empty, data.text);
+                    // The email-plus-text string is posted under an empty field name, so the body
+                    // is "=text". A plain-string [FromBody] binding reads exactly that form.
+                    form.AddField(string.Empty, data.EmailAndTextString);
                 }
 
                 StartCoroutine(PostAsync("PostFeedback", "App", form, result =>

@@ -100,6 +100,7 @@ namespace QUARALIX.GALVEFEN_App.UI.Views
         public override void Reload()
         {
             this.lblStatus.text = StringTable.Get(Str.Text_LoadingAssetBundle);
+            this.lblStatus.gameObject.SetActive(true);
             this.lblError.gameObject.SetActive(false);
 
             this.btnNext.SetActive(false);

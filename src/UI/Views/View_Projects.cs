@@ -116,10 +116,8 @@ namespace QUARALIX.GALVEFEN_App.UI.Views
 
                 if (model.id == iSelectedProjectId)
                 {
-                    // This is the index within the filtered models and does not count a leading
-                    // feedback row, so the scroll target can be off by one row when error feedback
-                    // is shown.
-                    iSelectedProjectIndex = projectIndex;
+                    // The child index counts a leading feedback row.
+                    iSelectedProjectIndex = bErrorFeedbackSelectable ? projectIndex + 1 : projectIndex;
                 }
             }
             
