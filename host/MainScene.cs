@@ -12,12 +12,14 @@ using QUARALIX.GALVEFEN_App.DataAccess;
 using QUARALIX.GALVEFEN_App.UI.Scenes;
 using QUARALIX.GALVEFEN_App.UI.Scripts;
 using QUARALIX.GALVEFEN_App.UI.UIComponents;
+using QUARALIX.GALVEFEN_App.UI.Views;
 using QUARALIX.GALVEFEN_App.UI.Views.Development;
 using QUARALIX.GALVEFEN_App.VR.Scripts;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
 
 namespace Host
 {
@@ -56,6 +58,11 @@ namespace Host
             Engine.PrefabAssets["PanoramaSceneScript.PanoramicSkyboxMaterial"] = Engine.PrefabAssets["PanoramaSceneScript.CubemapSkyboxMaterial"] = "M_Skybox";
             Engine.DeclaredScenes["PanoramaScene"] = () => new GameObject("PanoramaScene").AddComponent<PanoramaSceneScript>();
             Engine.PrefabLinks["StyleList.styleListContent"] = owner => owner.GetComponent<ScrollRect>().content;
+            // The style pagers: the handlers their page-changed events call, and View_StyleSwitch's pages.
+            Engine.PrefabListeners["StyleList"] = c => c.GetComponent<HorizontalScrollSnap>().OnSelectionPageChangedEvent.AddListener(((StyleList)c).OnStyleSelectionChanged);
+            Engine.PrefabListeners["View_Project"] = c => Pager(c).OnSelectionPageChangedEvent.AddListener(((View_Project)c).OnStyleSelectionChanged);
+            Engine.PrefabListeners["View_StyleSwitch"] = c => Pager(c).OnSelectionPageChangedEvent.AddListener(((View_StyleSwitch)c).OnSelectionChanged);
+            Engine.PrefabLinks["View_StyleSwitch.content"] = owner => Pager(owner).GetComponent<ScrollRect>().content;
             Engine.PrefabAssets["ReferencedResources.sprites"] = "000101-0-minimap,000101-1-minimap,000102-0-minimap,000201-0-minimap";
             new GameObject("ReferencedResources").AddComponent<ReferencedResources>();
 
@@ -74,6 +81,11 @@ namespace Host
             }
 
             new GameObject("Debug").AddComponent<View_Debug>();
+        }
+
+        private static HorizontalScrollSnap Pager(Component view)
+        {
+            return view.transform.Find("lstStyles").GetComponent<HorizontalScrollSnap>();
         }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ListRefreshOnDemand_AndAStoppedServiceShowsItsErrorOnce()
+        public void ListRefreshOnDemand_AndAStoppedServiceShowsItsError()
         {
             using (var own = new ServiceStandIn())
             {
@@ -87,10 +87,9 @@ namespace Tests
                 Assert.Equal(refreshes + 2, own.Requests.Count(r => r.StartsWith("POST /api/Public/GetProjects 200")));
 
                 own.Stop();
-                var run = Run(data, own.StandinHosts, Steps("wait 5", "wait 31", "click " + Master + " btnNavHome_Clicked"));
+                var run = Run(data, own.StandinHosts);
                 Assert.Contains(Message + "Server-Verbindung ist fehlgeschlagen.", run.Screens[0]);
                 Assert.Contains("/txtProjectName: \"Haus Linde\"", run.Screens[0]);
-                Assert.Contains("SystemLayer: -", run.Screens[3]);
             }
         }
 

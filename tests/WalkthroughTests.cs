@@ -52,14 +52,16 @@ namespace Tests
         }
 
         [Fact]
-        public void StyleChosenInTheProjectViewIsApplied()
+        public void StyleChosenInTheStyleSwitchIsPreselected_AndTheProjectViewsChoiceIsApplied()
         {
-            var run = Run(NewDataFolder(), service.StandinHosts, Steps(Open("101", "A1B2"), $"click {Project}/lstStyles GoToScreen 1",
-                $"click {Project} OnStyleSelectionChanged", $"click {Project} btnStart3D_Clicked", "wait 2"));
+            string styleSwitch = Content + "View_StyleSwitch";
+            var run = Run(NewDataFolder(), service.StandinHosts, Steps(AcceptTerms, "click Managers ShowStyleSwitch", $"click {styleSwitch}/lstStyles GoToScreen 1",
+                $"click {styleSwitch} btnOk_Clicked", Open("101", "A1B2")[3..], $"click {Project}/lstStyles GoToScreen 0", $"click {Project} btnStart3D_Clicked", "wait 2"));
 
-            Assert.Contains(Project + "/lblStyleName: \"Stil: Modern\"", run.Screens[9]);
-            Assert.Contains("MODEL/Walls_EG [material]: M_Walls #F5F5F5FF", run.Screens[11]);
-            Assert.Contains("MODEL/Floor_EG [material]: M_Floor #6E6E6EFF Stone_Slate", run.Screens[11]);
+            Assert.Contains("ContentLayer: View_MasterView > View_StyleSwitch", run.Screens[4]);
+            Assert.Contains(Project + "/lblStyleName: \"Stil: Modern\"", run.Screens[10]);
+            Assert.Contains(Project + "/lblStyleName: \"Stil: Natural\"", run.Screens[11]);
+            Assert.Contains("MODEL/Walls_EG [material]: M_Walls #E8DCC8FF", run.Screens[13]);
         }
 
         [Fact]
@@ -105,11 +107,12 @@ namespace Tests
             Assert.Contains("Verbindung", run.Screens[5].Substring(run.Screens[5].IndexOf("lblError")));
             Assert.DoesNotContain("SceneLayer: View_ProjectWalkthrough", run.Output);
 
-            var offline = Start(data, dead, null, true, new[] { "wait 2", "click SystemLayer/View_SystemMessage btnOk_Click",
+            var offline = Start(data, service.StandinHosts, null, true, new[] { "wait 2", "click SystemLayer/View_SystemMessage btnOk_Click",
                 $"click {Content}View_Projects/scrollRect/Content/projectListItem(Clone) OnItemClicked", $"click {Project} btnStart3D_Clicked", "wait 1",
                 $"click {Load} btnNext_Clicked", "wait 1" });
             Assert.Contains(Load + "/lblError: \"Der Projekt-Download wurde unterbrochen.", offline.Screens[5]);
             Assert.DoesNotContain("lblError", offline.Screens[6]);
+            Assert.Contains(Load + "/lblStatus: \"", offline.Screens[6]);
             Assert.Equal(2, offline.Output.Split('\n').Count(line => line.Contains("NotReachable") && line.Contains("/api/AssetBundle/Project/")));
             Assert.Contains(Load + "/lblError: \"Der Projekt-Download wurde unterbrochen.", offline.Screens[7]);
         }

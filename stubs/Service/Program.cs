@@ -23,9 +23,10 @@ builder.Logging.ClearProviders();
 if (string.IsNullOrEmpty(builder.Configuration["urls"]))
     builder.WebHost.UseUrls("http://127.0.0.1:58405");
 
-string dataDir = Path.GetFullPath(builder.Configuration["data"] ?? Environment.GetEnvironmentVariable("STANDIN_SERVICE_DATA")
+var options = new ConfigurationBuilder().AddCommandLine(args).Build();
+string dataDir = Path.GetFullPath(options["data"] ?? Environment.GetEnvironmentVariable("STANDIN_SERVICE_DATA")
     ?? typeof(User).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "DataDir").Value);
-string receivedDir = builder.Configuration["received"] ?? Directory.CreateTempSubdirectory("standin-service-").FullName;
+string receivedDir = options["received"] ?? Directory.CreateTempSubdirectory("standin-service-").FullName;
 Directory.CreateDirectory(receivedDir);
 
 var users = Read<List<User>>("users.json");

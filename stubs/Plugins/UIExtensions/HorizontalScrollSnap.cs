@@ -1,4 +1,6 @@
 // Stand-in for Unity UI Extensions' HorizontalScrollSnap: a pager whose pages are the children of its ScrollRect's content; it shows StartingScreen until GoToScreen moves it.
+using UnityEngine.Events;
+
 namespace UnityEngine.UI.Extensions
 {
     [RequireComponent(typeof(ScrollRect))]
@@ -6,6 +8,9 @@ namespace UnityEngine.UI.Extensions
     {
         public int StartingScreen;
         public bool JumpOnEnable = true;
+
+        /// <summary>Raised when GoToScreen moves the page; the prefabs wire the views' handlers to it.</summary>
+        public UnityEvent OnSelectionPageChangedEvent = new UnityEvent();
 
         private int? page;
 
@@ -19,6 +24,7 @@ namespace UnityEngine.UI.Extensions
         public void GoToScreen(int screenIndex)
         {
             page = Clamp(screenIndex);
+            OnSelectionPageChangedEvent.Invoke();
         }
 
         public void AddChild(GameObject child)

@@ -77,6 +77,9 @@ namespace UnityEngine.StandIn
                         AddComponent(go, required);
             Component c = CreateComponent(go, type);
             FillPrefabData(c);
+            Action<Component> listeners;
+            if (PrefabListeners.TryGetValue(type.Name, out listeners))
+                listeners(c);
             AddCarried(go, type.Name);
             if (c is Behaviour b && go.activeInHierarchy)
                 Awaken(b);

@@ -44,7 +44,7 @@ namespace UnityEngine.Profiling
 
         public static long GetMonoHeapSizeLong()
         {
-            return GC.GetGCMemoryInfo().HeapSizeBytes;
+            return Math.Max(GC.GetGCMemoryInfo().HeapSizeBytes, GetMonoUsedSizeLong());
         }
     }
 }

@@ -90,6 +90,10 @@ namespace UnityEngine.Networking
         {
             try
             {
+                if (Application.internetReachability == NetworkReachability.NotReachable)
+                {
+                    throw new HttpRequestException("no network (STANDIN_OFFLINE=1)");
+                }
                 var request = new HttpRequestMessage(new HttpMethod(method), Redirect(url));
                 if (uploadHandler != null)
                 {

@@ -38,6 +38,13 @@ namespace UnityEngine.StandIn
         public static readonly Dictionary<string, Func<Component, object>> PrefabLinks = new Dictionary<string, Func<Component, object>>();
 
         /// <summary>
+        /// Listeners a prefab wires to its events, by the type name of the component whose placeholders
+        /// they join (e.g. a pager's page-changed event calls the view's handler); run once those are
+        /// filled. The host fills it.
+        /// </summary>
+        public static readonly Dictionary<string, Action<Component>> PrefabListeners = new Dictionary<string, Action<Component>>();
+
+        /// <summary>
         /// Fields ("DeclaringTypeName.fieldName") that hold a prefab to instantiate rather than a
         /// part of the view: the placeholder stays inactive, and its clones start active.
         /// </summary>
