@@ -1,6 +1,6 @@
 // Stand-in for Unity's UnityEngine.Networking.UnityWebRequest: real HTTP through one shared HttpClient,
 // run in the background while the host keeps running frames (Engine.BeginWork/EndWork), with the
-// STANDIN_HOSTS setting pointing named hosts at local addresses.
+// STANDIN_HOSTS setting pointing named hosts at local addresses; with STANDIN_OFFLINE=1 no request reaches a host.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -90,7 +90,7 @@ namespace UnityEngine.Networking
         {
             try
             {
-                if (Application.internetReachability == NetworkReachability.NotReachable)
+                if (Environment.GetEnvironmentVariable("STANDIN_OFFLINE") == "1")
                 {
                     throw new HttpRequestException("no network (STANDIN_OFFLINE=1)");
                 }
