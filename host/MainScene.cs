@@ -132,6 +132,9 @@ namespace Host
                 case "wait":
                     RunSeconds(Number(words[1]));
                     break;
+                case "network":
+                    Environment.SetEnvironmentVariable("STANDIN_OFFLINE", words[1] == "off" ? "1" : "0");
+                    break;
                 default:
                     throw new ArgumentException("unknown command: " + words[0]);
             }

@@ -41,11 +41,6 @@ namespace Tests
 
         public static AppProcess RunWithLink(string dataFolder, string standinHosts, string deepLink, params string[] commands)
         {
-            return Start(dataFolder, standinHosts, deepLink, false, commands);
-        }
-
-        public static AppProcess Start(string dataFolder, string standinHosts, string deepLink, bool offline, string[] commands)
-        {
             var start = new ProcessStartInfo("dotnet")
             {
                 RedirectStandardInput = true,
@@ -62,7 +57,7 @@ namespace Tests
                 start.ArgumentList.Add(deepLink);
             }
             start.Environment["STANDIN_HOSTS"] = standinHosts ?? string.Empty;
-            start.Environment["STANDIN_OFFLINE"] = offline ? "1" : "0";
+            start.Environment["STANDIN_OFFLINE"] = "0";
 
             using (Process process = Process.Start(start))
             {

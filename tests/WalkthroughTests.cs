@@ -94,7 +94,7 @@ namespace Tests
         }
 
         [Fact]
-        public void WithoutTheServiceTheConnectionErrorIsShown_OfflineNextRetries()
+        public void WithoutTheServiceTheConnectionErrorIsShown_OfflineNextRetriesUntilTheNetworkIsBack()
         {
             string data = NewDataFolder();
             Run(data, service.StandinHosts, Open("102", "K7Q4"));
@@ -107,14 +107,14 @@ namespace Tests
             Assert.Contains("Verbindung", run.Screens[5].Substring(run.Screens[5].IndexOf("lblError")));
             Assert.DoesNotContain("SceneLayer: View_ProjectWalkthrough", run.Output);
 
-            var offline = Start(data, service.StandinHosts, null, true, new[] { "wait 2", "click SystemLayer/View_SystemMessage btnOk_Click",
-                $"click {Content}View_Projects/scrollRect/Content/projectListItem(Clone) OnItemClicked", $"click {Project} btnStart3D_Clicked", "wait 1",
-                $"click {Load} btnNext_Clicked", "wait 1" });
+            var offline = Run(data, service.StandinHosts, "network off", $"click {Content}View_Projects/scrollRect/Content/projectListItem(Clone) OnItemClicked",
+                $"click {Project} btnStart3D_Clicked", "wait 1", $"click {Load} btnNext_Clicked", "network on", $"click {Load} btnNext_Clicked", "wait 2");
+            Assert.Contains(Load + "/lblError: \"Der Projekt-Download wurde unterbrochen.", offline.Screens[4]);
             Assert.Contains(Load + "/lblError: \"Der Projekt-Download wurde unterbrochen.", offline.Screens[5]);
-            Assert.DoesNotContain("lblError", offline.Screens[6]);
-            Assert.Contains(Load + "/lblStatus: \"", offline.Screens[6]);
             Assert.Equal(2, offline.Output.Split('\n').Count(line => line.Contains("NotReachable") && line.Contains("/api/AssetBundle/Project/")));
-            Assert.Contains(Load + "/lblError: \"Der Projekt-Download wurde unterbrochen.", offline.Screens[7]);
+            Assert.DoesNotContain("lblError", offline.Screens[7]);
+            Assert.Contains(Load + "/lblStatus: \"", offline.Screens[7]);
+            Assert.Contains("SceneLayer: View_ProjectWalkthrough_Touch", offline.Screens[8]);
         }
     }
 }

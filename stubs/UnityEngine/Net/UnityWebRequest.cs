@@ -69,6 +69,13 @@ namespace UnityEngine.Networking
         {
             var operation = new UnityWebRequestAsyncOperation(this);
             cancel = new CancellationTokenSource();
+            if (Environment.GetEnvironmentVariable("STANDIN_OFFLINE") == "1")
+            {
+                isNetworkError = true;
+                error = "Cannot resolve destination host (STANDIN_OFFLINE=1)";
+                done = true;
+                return operation;
+            }
             if (timeout > 0)
             {
                 cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
@@ -90,10 +97,6 @@ namespace UnityEngine.Networking
         {
             try
             {
-                if (Environment.GetEnvironmentVariable("STANDIN_OFFLINE") == "1")
-                {
-                    throw new HttpRequestException("no network (STANDIN_OFFLINE=1)");
-                }
                 var request = new HttpRequestMessage(new HttpMethod(method), Redirect(url));
                 if (uploadHandler != null)
                 {
