@@ -35,7 +35,7 @@ namespace Tests
             var run = Run(data, service.StandinHosts, Steps(Open("101", "A1B2"), $"click {Project} btnStart3D_Clicked", "wait 2",
                 $"click {Touch} btnMove_Start", "wait 1", $"click {Touch} btnMove_Stop", $"click {Touch} btnRotate_Drag 30 0", "key escape"));
 
-            Assert.Contains("vom Server geladen.\n...0%", run.Screens[8]);
+            Assert.Contains(Load + "/lblStatus: \"Das Projekt wird", run.Screens[8]);
             Assert.Contains("MODEL/Walls_EG [material]: M_Walls #E8DCC8FF", run.Screens[9]);
             Assert.Contains("MODEL/Floor_EG [material]: M_Floor #B8865AFF Wood_", run.Screens[9]);
             Assert.DoesNotContain("MODEL/Helper_Box", run.Screens[9]);
@@ -46,8 +46,9 @@ namespace Tests
             Assert.Contains("pfl.project {id=P000101,mode=3D", run.Output);
             Assert.True(File.Exists(Path.Combine(data, "000101-03-01.galvefen")));
 
+            int bundleRequests = service.Requests.Count(r => r.Contains("/api/AssetBundle/"));
             var again = Run(data, service.StandinHosts, Steps(Open("101", "A1B2")[3..], $"click {Project} btnStart3D_Clicked", "wait 2"));
-            Assert.Contains("lblStatus: \"Das Projekt wird geladen.\n...0%\"", again.Screens[5]);
+            Assert.Equal(bundleRequests, service.Requests.Count(r => r.Contains("/api/AssetBundle/")));
             Assert.Contains("MODEL/Walls_EG [material]: M_Walls", again.Screens[6]);
         }
 
