@@ -93,7 +93,7 @@ namespace Host
         /// </summary>
         public static void Settle()
         {
-            for (int quiet = 0; quiet < 3 && !Engine.QuitRequested; )
+            for (int quiet = 0; quiet < 4 && !Engine.QuitRequested; )
             {
                 Engine.RunFrame();
                 quiet = Engine.IsBusy ? 0 : quiet + 1;

@@ -40,8 +40,8 @@ namespace Tests
             Assert.Contains("MODEL/Floor_EG [material]: M_Floor #B8865AFF Wood_", run.Screens[9]);
             Assert.DoesNotContain("MODEL/Helper_Box", run.Screens[9]);
             Assert.Contains("VIEWER [viewer]: at (1.5, 0.0, -2.0) yaw 90", run.Screens[9]);
-            Assert.Contains("VIEWER [viewer]: at (2.7, 0.0, -2.0) yaw 90", run.Screens[12]);
-            Assert.Contains("VIEWER [viewer]: at (2.7, 0.0, -2.0) yaw 95", run.Screens[13]);
+            Assert.Contains("VIEWER [viewer]: at (2.8, 0.0, -2.0) yaw 90", run.Screens[12]);
+            Assert.Contains("VIEWER [viewer]: at (2.8, 0.0, -2.0) yaw 95", run.Screens[13]);
             Assert.Contains(Project + "/lblProjectName: \"Haus Linde\"", run.Screens[14]);
             Assert.Contains("pfl.project {id=P000101,mode=3D", run.Output);
             Assert.True(File.Exists(Path.Combine(data, "000101-03-01.galvefen")));
