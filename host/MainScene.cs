@@ -133,7 +133,7 @@ namespace Host
                     RunSeconds(Number(words[1]));
                     break;
                 case "network":
-                    Environment.SetEnvironmentVariable("STANDIN_OFFLINE", words[1] == "off" ? "1" : "0");
+                    Engine.Offline = words[1] == "off";
                     break;
                 default:
                     throw new ArgumentException("unknown command: " + words[0]);

@@ -58,7 +58,7 @@ namespace UnityEngine
         {
             get
             {
-                bool online = Environment.GetEnvironmentVariable("STANDIN_OFFLINE") != "1" && NetworkInterface.GetIsNetworkAvailable();
+                bool online = !Engine.Offline && NetworkInterface.GetIsNetworkAvailable();
                 return online ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable;
             }
         }

@@ -69,7 +69,7 @@ namespace UnityEngine.Networking
         {
             var operation = new UnityWebRequestAsyncOperation(this);
             cancel = new CancellationTokenSource();
-            if (Environment.GetEnvironmentVariable("STANDIN_OFFLINE") == "1")
+            if (Engine.Offline)
             {
                 isNetworkError = true;
                 error = "Cannot resolve destination host (STANDIN_OFFLINE=1)";

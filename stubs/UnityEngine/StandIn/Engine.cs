@@ -62,6 +62,9 @@ namespace UnityEngine.StandIn
         /// <summary>True while a request or async operation is in flight.</summary>
         public static bool IsBusy { get { return Volatile.Read(ref pending) > 0; } }
 
+        /// <summary>The device has no network (setting STANDIN_OFFLINE=1; the host's network command changes it).</summary>
+        public static bool Offline = Environment.GetEnvironmentVariable("STANDIN_OFFLINE") == "1";
+
         /// <summary>Set by Application.Quit.</summary>
         public static bool QuitRequested;
 
