@@ -20,20 +20,15 @@ namespace Tests
             this.service = service;
         }
 
-        private string[] Received(string action)
-        {
-            return Directory.GetDirectories(service.ReceivedFolder, "*-" + action);
-        }
-
         private string ReceivedSince(string[] before, string action, string file = "fields.txt")
         {
-            return File.ReadAllText(Path.Combine(Assert.Single(Received(action).Except(before)), file));
+            return File.ReadAllText(Path.Combine(Assert.Single(service.Received(action).Except(before)), file));
         }
 
         [Fact]
         public void FeedbackIsCheckedThenPosted_AndTheListReturns()
         {
-            string[] before = Received("PostFeedback");
+            string[] before = service.Received("PostFeedback");
             var run = Run(NewDataFolder(), service.StandinHosts, Steps(AcceptTerms, OpenSystemMenu, "click SystemLayer/View_AppSystemMenu btnFeedback_Clicked",
                 "type " + Feedback + "/txtEmail anna@", "click " + Feedback + " btnSend_Clicked", "type " + Feedback + "/txtEmail anna@example.com",
                 "click " + Feedback + " btnSend_Clicked", "type " + Feedback + "/txtFeedback Schöne App", "click " + Feedback + " btnSend_Clicked"));
@@ -50,7 +45,7 @@ namespace Tests
         [Fact]
         public void UnsentDraftReturns_AndIsSentWithTheLogFile()
         {
-            string[] before = Received("PostFeedbackWithFiles");
+            string[] before = service.Received("PostFeedbackWithFiles");
             var run = Run(NewDataFolder(), service.StandinHosts, Steps(AcceptTerms, OpenSystemMenu, "click SystemLayer/View_AppSystemMenu btnFeedback_Clicked",
                 "type " + Feedback + "/txtFeedback Entwurf", "click " + Master + " btnNavHome_Clicked", "click " + Master + " btnImpressum_Clicked",
                 "click " + Content + "View_Impressum btnFeedback_Clicked", "click " + Feedback + " btnSend_Clicked"));
@@ -77,7 +72,7 @@ namespace Tests
         public void ForcedCrash_NextStartUploadsTheLog_AndOffersHelp()
         {
             string data = NewDataFolder();
-            string[] before = Received("UploadLogFiles");
+            string[] before = service.Received("UploadLogFiles");
             var crashed = Run(data, service.StandinHosts, Steps(AcceptTerms, OpenSystemMenu, "click SystemLayer/View_AppSystemMenu btnForceCrash_Clicked", "wait 1"));
             Assert.Contains("[Crash] Abort", crashed.Output);
             Assert.Equal(6, crashed.Screens.Count);
@@ -90,7 +85,7 @@ namespace Tests
             Assert.Contains("ContentLayer: View_MasterView > View_Feedback", next.Screens[1]);
 
             Run(data, service.StandinHosts);
-            Assert.Single(Received("UploadLogFiles").Except(before));
+            Assert.Single(service.Received("UploadLogFiles").Except(before));
         }
 
         [Fact]

@@ -62,6 +62,12 @@ namespace Tests
             throw new TimeoutException("service stand-in did not start");
         }
 
+        /// <summary>The folders of what the service received for an action, e.g. "PostFeedback".</summary>
+        public string[] Received(string action)
+        {
+            return Directory.GetDirectories(ReceivedFolder, "*-" + action);
+        }
+
         public void Stop()
         {
             if (process != null && !process.HasExited)

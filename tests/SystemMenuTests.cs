@@ -29,7 +29,7 @@ namespace Tests
         public void ClearCache_LogsOutAndDeletesTheStoredFiles_ACrashAfterItIsStillSeen()
         {
             string data = NewDataFolder();
-            string[] uploads = Directory.GetDirectories(service.ReceivedFolder, "*-UploadLogFiles");
+            string[] uploads = service.Received("UploadLogFiles");
             var run = Run(data, service.StandinHosts, Steps(AcceptTerms, OpenSystemMenu, LoginAnna, OpenSystemMenu, "click " + Menu + " btnClearCache_Clicked",
                 OpenSystemMenu, "click " + Menu + " btnForceCrash_Clicked", "wait 1"));
 
@@ -42,7 +42,7 @@ namespace Tests
             Assert.DoesNotContain("App Info", File.ReadAllText(Path.Combine(data, "log.txt")));
 
             Run(data, service.StandinHosts);
-            Assert.Single(Directory.GetDirectories(service.ReceivedFolder, "*-UploadLogFiles").Except(uploads));
+            Assert.Single(service.Received("UploadLogFiles").Except(uploads));
         }
 
         [Fact]
