@@ -31,6 +31,15 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
             Instance = this;
         }
 
+        private void OnDestroy()
+        {
+            // A later instance, e.g. after a scene reload, can then set the singleton again.
+            if (Instance == this)
+            {
+                Instance = null;
+            }
+        }
+
         #region Quit and crash
 
         public bool IsQuitting { get; private set; }

@@ -37,6 +37,15 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
             Instance = this;
         }
 
+        private void OnDestroy()
+        {
+            // A later instance, e.g. after a scene reload, can then set the singleton again.
+            if (Instance == this)
+            {
+                Instance = null;
+            }
+        }
+
         private static string GetFilePath(string name)
         {
             return Config.PanoramaCapturePath + name + FILE_EXTENSION;

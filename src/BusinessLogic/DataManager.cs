@@ -27,14 +27,23 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
 
         public DataManager()
         {
-            // Only one instance is allowed. A second construction throws, and Instance is never
-            // reset.
+            // Only one instance is allowed at a time. A second construction throws; OnDestroy
+            // resets Instance.
             if (Instance != null)
             {
                 throw new Exception("DataManager constructor called but Singleton is already set!");
             }
 
             Instance = this;
+        }
+
+        private void OnDestroy()
+        {
+            // A later instance, e.g. after a scene reload, can then set the singleton again.
+            if (Instance == this)
+            {
+                Instance = null;
+            }
         }
 
         public bool IsProjectsUpdating
@@ -508,7 +517,7 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
                             {
                                 embeddedProject.bundleVersion = serverProject.bundleVersion;
                                 serverProject.embeddedBundleVersion = embeddedProject.embeddedBundleVersion;
-                                serverProject.linkedBundleVersion = serverProject.bundleVersion;
+                                serverProject.linkedBundleVersion = embeddedProject.linkedBundleVersion;
                                 // The company name is cleared on the server copy of an embedded
                                 // project, so the stored entry carries no company name.
                                 serverProject.companyName = null;

@@ -26,7 +26,7 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
         #region PublicInterface
         /// <summary>
         /// The singleton is set in the constructor, and a second instance throws, so only one
-        /// LogFileManager may exist.
+        /// LogFileManager may exist at a time.
         /// </summary>
         public LogFileManager()
         {
@@ -35,6 +35,15 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
                 throw new System.Exception("LogFileManager constructor called but Singleton is already set!");
             }
             LogFileManager.Instance = this;
+        }
+
+        private void OnDestroy()
+        {
+            // A later instance, e.g. after a scene reload, can then set the singleton again.
+            if (LogFileManager.Instance == this)
+            {
+                LogFileManager.Instance = null;
+            }
         }
 
         /// <summary>

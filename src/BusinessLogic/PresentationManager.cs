@@ -112,6 +112,15 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
             PresentationManager.Instance = this;
         }
 
+        private void OnDestroy()
+        {
+            // A later instance, e.g. after a scene reload, can then set the singleton again.
+            if (PresentationManager.Instance == this)
+            {
+                PresentationManager.Instance = null;
+            }
+        }
+
         public bool IsLoading
         {
             get
@@ -348,10 +357,9 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
 
         public void ClearTheme()
         {
-            // Also clears loadingThemeName without stopping a running download; that download then
-            // drops its result at the name check.
+            // Also stops a running download, so it can neither apply nor clear a later theme.
             this.Theme = null;
-            EndOfLoading();
+            AbortLoader();
         }
 
         /// <summary>

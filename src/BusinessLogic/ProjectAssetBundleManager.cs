@@ -32,6 +32,15 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
             ProjectAssetBundleManager.Instance = this;
         }
 
+        private void OnDestroy()
+        {
+            // A later instance, e.g. after a scene reload, can then set the singleton again.
+            if (ProjectAssetBundleManager.Instance == this)
+            {
+                ProjectAssetBundleManager.Instance = null;
+            }
+        }
+
         public void LoadProjectAssetBundle(ProjectModel project)
         {
             // Projects without a positive bundle version are ignored without raising any event.

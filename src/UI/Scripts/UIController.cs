@@ -40,6 +40,15 @@ namespace QUARALIX.GALVEFEN_App.UI.Scripts
 			Instance = this;
 		}
 
+		private void OnDestroy()
+		{
+			// A later instance, e.g. after a scene reload, can then set the singleton again.
+			if ( Instance == this )
+			{
+				Instance = null;
+			}
+		}
+
 		#endregion
 
 		#region Properties
