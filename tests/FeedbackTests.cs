@@ -30,7 +30,7 @@ namespace Tests
         {
             string[] before = service.Received("PostFeedback");
             var run = Run(NewDataFolder(), service.StandinHosts, Steps(AcceptTerms, OpenSystemMenu, "click SystemLayer/View_AppSystemMenu btnFeedback_Clicked",
-                "type " + Feedback + "/txtEmail anna@", "click " + Feedback + " btnSend_Clicked", "type " + Feedback + "/txtEmail anna@example.com",
+                "type " + Feedback + "/txtEmail anna@", "click " + Feedback + " btnSend_Clicked", "type " + Feedback + "/txtEmail anna@mail.example.co.uk",
                 "click " + Feedback + " btnSend_Clicked", "type " + Feedback + "/txtFeedback Schöne App", "click " + Feedback + " btnSend_Clicked"));
 
             Assert.Contains("ContentLayer: View_MasterView > View_Feedback", run.Screens[6]);
@@ -39,7 +39,7 @@ namespace Tests
             Assert.Contains("text: \"Bitte einen Text eingeben und/oder \"Fehlermeldungen anhängen\" wählen.\"", run.Screens[10]);
             Assert.Contains("ContentLayer: View_MasterView > View_Projects", run.Screens[12]);
             Assert.Contains("text: \"Vielen Dank für das Feedback.\"", run.Screens[12]);
-            Assert.Contains("=[[anna@example.com]]\nSchöne App", ReceivedSince(before, "PostFeedback"));
+            Assert.Contains("=[[anna@mail.example.co.uk]]\nSchöne App", ReceivedSince(before, "PostFeedback"));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace QUARALIX.GALVEFEN_App.DataAccess
@@ -118,6 +119,7 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void OpenLogFile ()
         {
             // Set before the early return so a later callback may reopen the writer after a write
@@ -146,6 +148,7 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void CloseLogFile ()
         {
             shouldBeOpened = false;
@@ -167,6 +170,8 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
             }
         }
 
+        // Messages arrive on any thread, so the writer is only used by one call at a time.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void Application_logMessageReceivedThreaded(string condition, string stackTrace, LogType type)
         {
             // Set even when blocked or closed, so Update keeps counting spam frames and holds the

@@ -130,9 +130,10 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
         {
             if (Status == AssetBundleLoaderStatus.Disposing) { return; }
 
-            // Throws if no OnProgress handler is attached, since the event is invoked without a
-            // null check; this also applies after Dispose clears it, unless Status is Disposing.
-            OnProgress(this, Status, progress);
+            if (OnProgress != null)
+            {
+                OnProgress(this, Status, progress);
+            }
         }
 
         /// <summary>
@@ -140,12 +141,17 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
         /// </summary>
         public void Dispose()
         {
-            // Stops every coroutine on the shared ServiceAccess, not only this loader's download.
-            service.StopAllCoroutines();
+            // The shared ServiceAccess is stopped only while this loader's own download runs on it,
+            // so the requests of others go on.
+            if (Status == AssetBundleLoaderStatus.LoadingFromServer)
+            {
+                service.StopAllCoroutines();
+            }
 
-            // Disposing is final, so a running LoadAsync stops at its status checks and raises no
-            // finished or failed event.
-            Status = AssetBundleLoaderStatus.Disposing;
+            // Disposing is final and is set even after Finished or Failed, so IsValid turns false
+            // and a running LoadAsync stops at its status checks and raises no finished or failed
+            // event.
+            _Status = AssetBundleLoaderStatus.Disposing;
 
             OnProgress = null;
             OnFinished = null;

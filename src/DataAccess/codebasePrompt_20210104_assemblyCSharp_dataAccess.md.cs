@@ -419,9 +419,8 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
             // JSON content type.
             using (UnityWebRequest www = UnityWebRequest.Post(url, json))
             {
-                // ASCII encoding turns every non-ASCII character into '?', even though the header
-                // declares utf-8.
-                UploadHandlerRaw upload = new UploadHandlerRaw(System.Text.Encoding.ASCII.GetBytes(json));
+                // Encoded as utf-8, as the header declares.
+                UploadHandlerRaw upload = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(json));
                 upload.contentType = "application/json; charset=utf-8";
                 www.uploadHandler = upload;
 

@@ -6,7 +6,7 @@ namespace QUARALIX.GALVEFEN_App.Utilities
     {
         public static bool ValidateEmail(string email)
         {
-            return !string.IsNullOrEmpty(email) && Regex.IsMatch(email, @"^([\w\.\-]+)@([\w\-]+)(\.(\w)+)$");
+            return !string.IsNullOrEmpty(email) && Regex.IsMatch(email, @"^([\w\.\-]+)@([\w\-]+)(\.(\w)+)+$");
         }
     }
 }

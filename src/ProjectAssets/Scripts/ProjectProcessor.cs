@@ -348,8 +348,11 @@ namespace QUARALIX.GALVEFEN_App.ProjectAssets.Scripts
                 if (!string.IsNullOrEmpty(paramColor))
                 {
                     // The hex is read without the leading '#', for example "FF8800". If parsing
-                    // fails, color is set to the default value, which is clear black, not white.
-                    ColorUtility.TryParseHtmlString("#" + paramColor, out color);
+                    // fails, the color stays white.
+                    if (!ColorUtility.TryParseHtmlString("#" + paramColor, out color))
+                    {
+                        color = Color.white;
+                    }
                 }
 
                 material.color = color;
@@ -402,16 +405,21 @@ namespace QUARALIX.GALVEFEN_App.ProjectAssets.Scripts
 
                 // Apply smoothness
                 float smoothness = 0.3f;
-                // TryParse writes 0 when it fails. So an empty or bad cell gives a smoothness of
-                // 0, not the 0.3 set above.
-                float.TryParse(styleSettings[CSV_SMOOTHNESS].ToString(), out smoothness);
+                // TryParse writes 0 when it fails, so an empty or bad cell is given the 0.3 again.
+                if (!float.TryParse(styleSettings[CSV_SMOOTHNESS].ToString(), out smoothness))
+                {
+                    smoothness = 0.3f;
+                }
                 material.SetFloat("_Glossiness", smoothness);
 
                 // The key gets a numeric suffix for uniqueness. For group "Walls" the keys become
                 // Walls, Walls_1, Walls_2 and so on. Without it, Add would throw on the second
                 // Individual material.
-                int sameGroupEntries = materials.Keys.Where(key => key.Equals(group) || key.StartsWith(group + "_")).Count();
+                // Other groups named like a suffixed key, e.g. "Walls_1", leave the plain key free
+                // or move the suffix on.
+                int sameGroupEntries = materials.ContainsKey(group) ? materials.Keys.Where(key => key.Equals(group) || key.StartsWith(group + "_")).Count() : 0;
                 // sameGroupEntries might be 1 => cause the material instance of the same group is already populated to the materials dictionary
+                while (sameGroupEntries > 0 && materials.ContainsKey(group + "_" + sameGroupEntries)) { sameGroupEntries++; }
 
                 materials.Add(group + (sameGroupEntries > 0 ? "_" + sameGroupEntries : string.Empty), material);
             }
