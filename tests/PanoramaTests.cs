@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using QUARALIX.GALVEFEN_App.VR.Scripts;
 using StbImageSharp;
+using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 using static Tests.AppProcess;
 
@@ -45,6 +48,8 @@ namespace Tests
                 Assert.Equal((2048, 1024), (info.Width, info.Height));
             }
             Assert.Equal(2, run.Output.Split("nav.capturePanorama").Length - 1);
+            Assert.Contains("ContentLayer: -\n", run.Screens[17]);
+            Assert.Contains("LoadingScreenLayer: View_LoadCapturedPanoramas", run.Screens[17]);
             Assert.Contains(Panoramas + "/lblPagination: \"1/2\"", run.Screens[18]);
             Assert.Contains(Panoramas + "/lblProjectName: \"Haus Linde\"", run.Screens[18]);
             Assert.Contains(Panoramas + "/lblPagination: \"2/2\"", run.Screens[19]);
@@ -78,6 +83,20 @@ namespace Tests
             Assert.Contains("Es sind keine Panorama-Aufnahmen vorhanden.", run.Screens[11]);
             Assert.Contains("ContentLayer: View_MasterView > View_Project", run.Screens[11]);
             Assert.Empty(Directory.GetFiles(Folder(data)));
+        }
+
+        [Fact]
+        public void PanoramaViewerDraggedPastTheUpperLimitKeepsLookingUp()
+        {
+            var viewer = new GameObject("panoramaViewer").AddComponent<TouchPanoMovementHandler>();
+            viewer.MovementInput = new TouchMovementInput();
+            Engine.RunFrame();
+            foreach (float degrees in new[] { 90f, 10f })
+            {
+                viewer.MovementInput.DragDelta = new Vector2(0, degrees / (Time.deltaTime * 5));
+                Engine.RunFrame();
+            }
+            Assert.Equal(280, viewer.transform.localRotation.eulerAngles.x, 1);
         }
     }
 }

@@ -182,8 +182,8 @@ namespace QUARALIX.GALVEFEN_App.UI.Scenes
             if (!string.IsNullOrEmpty(url))
             {
                 // Matches "/C" followed by digits, case-insensitive. For ".../C42/..." this gives
-                // 42. A "/C" with no digits leaves 0.
-                Match m = Regex.Match(url, @"/C([0-9]*)[\?/]?", RegexOptions.IgnoreCase);
+                // 42. A "/C" with no digits is passed over; none with digits leaves 0.
+                Match m = Regex.Match(url, @"/C([0-9]+)[\?/]?", RegexOptions.IgnoreCase);
 
                 if (m.Success)
                 {

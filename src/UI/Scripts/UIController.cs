@@ -272,7 +272,7 @@ namespace QUARALIX.GALVEFEN_App.UI.Scripts
 			IsDebugViewVisible = Config.bIsDevelopmentConfig;
 		}
 
-		public bool IsInVisualizationView { get { return CurrentContentView == Enums.View.ProjectWalkthrough_VR || CurrentContentView == Enums.View.ProjectWalkthrough_Touch; } }
+		public bool IsInVisualizationView { get { return CurrentSceneView == Enums.View.ProjectWalkthrough_VR || CurrentSceneView == Enums.View.ProjectWalkthrough_Touch; } }
 
 		// --------------------------------------------------------------------
 		// UpdateLogDataContextString
@@ -605,7 +605,7 @@ namespace QUARALIX.GALVEFEN_App.UI.Scripts
 
 		public void ShowCapturedPanoramasLoadingScreen()
 		{
-			CurrentContentView = GetCustomizationView( Enums.View.LoadCapturedPanoramas );
+			CurrentLoadingScreenView = GetCustomizationView( Enums.View.LoadCapturedPanoramas );
 		}
 
 		// --------------------------------------------------------------------

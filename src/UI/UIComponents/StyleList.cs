@@ -72,6 +72,8 @@ namespace QUARALIX.GALVEFEN_App.UI.UIComponents
                 {
                     Destroy(lstStyleDots.GetChild(i).gameObject);
                 }
+                // The doomed dots leave the list at once, so the new dots are indexed from 0.
+                lstStyleDots.DetachChildren();
             }
         }
 

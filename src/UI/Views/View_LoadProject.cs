@@ -101,6 +101,7 @@ namespace QUARALIX.GALVEFEN_App.UI.Views
         {
             this.lblStatus.text = StringTable.Get(Str.Text_LoadingAssetBundle);
             this.lblStatus.gameObject.SetActive(true);
+            this.imgHelp.gameObject.SetActive(true);
             this.lblError.gameObject.SetActive(false);
 
             this.btnNext.SetActive(false);

@@ -57,12 +57,12 @@ namespace QUARALIX.GALVEFEN_App.UI.Views
 
         protected override void OnDestroy()
         {
-            // Releasing VR as soon as possible, since application handling may cause issues with VR otherwise (e.g., OnPause issue on older Samsung SM-G920F)
-            AppManager.Instance.DisableVR();
-
-            // Enable app's auto sleep time since VR usage has finished, now...
             if (AppManager.Instance != null)
             {
+                // Releasing VR as soon as possible, since application handling may cause issues with VR otherwise (e.g., OnPause issue on older Samsung SM-G920F)
+                AppManager.Instance.DisableVR();
+
+                // Enable app's auto sleep time since VR usage has finished, now...
                 AppManager.Instance.UpdateSystemSleepTimeout(true);
             }
 

@@ -58,6 +58,8 @@ namespace QUARALIX.GALVEFEN_App.UI.Views
                 // still visits each one.
                 Destroy(lstDots.GetChild(i).gameObject);
             }
+            // The doomed dots leave the list at once, so the new dots are indexed from 0.
+            lstDots.DetachChildren();
         }
 
         public void InitializeList()

@@ -113,8 +113,10 @@ namespace QUARALIX.GALVEFEN_App.VR.Scripts
             if (modelObject == null || sceneObject == null)
             {
                 Log.Warning("'MODEL' and 'SCENE' GameObjects required for LivePanorama Script!");
-                // An inactive object gets no Update, so nothing touches the missing objects.
+                // An inactive object gets no Update, so nothing touches the missing objects; a
+                // disabled script has nothing to release in OnDestroy.
                 gameObject.SetActive(false);
+                enabled = false;
                 return;
 
             }
@@ -354,8 +356,9 @@ namespace QUARALIX.GALVEFEN_App.VR.Scripts
                 mapToGenerate.filterMode = FilterMode.Bilinear;
                 mapToGenerate.anisoLevel = 1;
 
-                //Render into cubemap
-                instantiatedCamera.RenderToCubemap(mapToGenerate);
+                //Render into cubemap; a failed render is handled as any other failure below
+                if (!instantiatedCamera.RenderToCubemap(mapToGenerate))
+                    throw new Exception("RenderToCubemap failed.");
 
                 return mapToGenerate;
             }

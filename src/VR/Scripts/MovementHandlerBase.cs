@@ -149,7 +149,8 @@ namespace QUARALIX.GALVEFEN_App.VR.Scripts
 			// 0.52 m ahead.
 			Vector3 intendedMoveDestination = playerPosition + (moveAmount * Time.deltaTime) + (forward * this.navmeshWalkBoundaryDistance);
 
-			if (this.MovesWithinNavMesh (playerPosition, intendedMoveDestination))
+			// Off the mesh no probe finds an area, so the viewer moves back without one.
+			if (this.stuckTime != null || this.MovesWithinNavMesh (playerPosition, intendedMoveDestination))
 			{
 				this.character.SimpleMove (moveAmount);
 			}
@@ -158,9 +159,9 @@ namespace QUARALIX.GALVEFEN_App.VR.Scripts
 		private bool MovesWithinNavMesh(Vector3 position, Vector3 target)
 		{
 			NavMeshHit hit;
-			// The raycast's bool result is ignored; only a nonzero area mask in the hit decides.
-			NavMesh.Raycast (position, target, out hit, NavMesh.AllAreas);
-			return hit.mask > 0;
+			// A ray blocked at the mesh edge still reports the area it started in, so it counts as
+			// leaving the mesh; otherwise a nonzero area mask in the hit decides.
+			return !NavMesh.Raycast (position, target, out hit, NavMesh.AllAreas) && hit.mask > 0;
 		}
 
 		private void Respawn(string reason)

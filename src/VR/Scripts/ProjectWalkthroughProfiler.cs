@@ -53,8 +53,8 @@ namespace QUARALIX.GALVEFEN_App.VR.Scripts
 			// Frame-rate per session, excluding time paused (Pressing Escape-Key)
 			if (this.measuredFrameCount < MAX_FRAMECOUNT)
 			{
-				// Counting stops at MAX_FRAMECOUNT, so the average FPS and the 10‑minute drain use
-				// only the first 100000 frames. totalRenderTime keeps growing.
+				// Counting stops at MAX_FRAMECOUNT, so the average FPS uses only the first 100000
+				// frames. totalRenderTime keeps growing.
 				this.measuredFrameCount++;
 				this.measuredFrameTime += Time.deltaTime;
 			}
@@ -134,9 +134,9 @@ namespace QUARALIX.GALVEFEN_App.VR.Scripts
 			// Calculate Battery Drain in 10min:
 			int drainIn10Min = -1;
 			if (this.totalBatteryDrain > 0) {
-				// Drain fraction × 100 % × 600 s / measured seconds. Example: 0.05 drained over
+				// Drain fraction × 100 % × 600 s / rendered seconds. Example: 0.05 drained over
 				// 300 s gives 0.05 × 60000 / 300 = 10 %. It stays -1 when no drain was seen.
-				drainIn10Min = Mathf.RoundToInt (this.totalBatteryDrain * 60000.0f / this.measuredFrameTime);
+				drainIn10Min = Mathf.RoundToInt (this.totalBatteryDrain * 60000.0f / this.totalRenderTime);
 			}
 
 			// Calculate AverageFrameRate

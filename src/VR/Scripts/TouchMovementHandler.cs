@@ -52,8 +52,9 @@ namespace QUARALIX.GALVEFEN_App.VR.Scripts
             this.character.transform.Rotate(new Vector3(0, 1, 0), rotationX);
 
             Vector3 localRotation = this.viewerCamera.transform.localRotation.eulerAngles;
-            // Pitch is limited to ±40°.
-            float currentXRotation = this.ClampAngle(localRotation.x - rotaionY, -40.0f, 40.0f);
+            // Pitch is limited to ±40°. It is taken as -180..180 first, so a fast drag past the
+            // upper limit stays up there.
+            float currentXRotation = this.ClampAngle(Mathf.DeltaAngle(0, localRotation.x) - rotaionY, -40.0f, 40.0f);
 
             this.viewerCamera.transform.localRotation = Quaternion.Euler(currentXRotation, 0, 0);
         }

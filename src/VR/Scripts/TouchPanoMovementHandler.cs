@@ -40,7 +40,8 @@ namespace QUARALIX.GALVEFEN_App.VR.Scripts
 
 			Vector3 localRotation = this.viewerCamera.transform.localRotation.eulerAngles;
 
-			float currentXRotation = this.ClampAngle(localRotation.x - deltaX, -80.0f, 80.0f);
+			// Pitch is taken as -180..180 first, so a drag past the upper limit stays up there.
+			float currentXRotation = this.ClampAngle(Mathf.DeltaAngle(0, localRotation.x) - deltaX, -80.0f, 80.0f);
 			// Yaw may grow past 360; Quaternion.Euler wraps it.
 			float currentYRotation = localRotation.y + deltaY;
 
