@@ -65,7 +65,7 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
         public List<CapturedPanorama> GetCapturedPanoramas()
         {
             var result = new List<CapturedPanorama>();
-            foreach (string filePath in FileSystem.GetFileNames(Config.PanoramaCapturePath))
+            foreach (string filePath in FileSystem.GetFilePaths(Config.PanoramaCapturePath))
             {
                 if (!filePath.EndsWith(FILE_EXTENSION))
                     continue;

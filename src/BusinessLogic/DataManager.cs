@@ -480,9 +480,9 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
 
         void UpdateLocalAndPublicProjects()
         {
-            var localAndEmbedded = NonUserProjects;
+            var nonUserProjects = NonUserProjects;
 
-            if (localAndEmbedded.Count == 0)
+            if (nonUserProjects.Count == 0)
             {
                 //done, nothing to update.
                 return;
@@ -492,11 +492,11 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
             // Every non-user project is sent with its id and access token, so the server can
             // return projects that are not part of the account. If there are none, no request is
             // made and OnProjectsUpdated is never raised for this half of the update.
-            List<ProjectIdToken> tokens = localAndEmbedded.Select(p => new ProjectIdToken(p.id, p.accessToken)).ToList();
-            var m = new ProjectIdTokenListModel(tokens);
+            List<ProjectIdToken> tokens = nonUserProjects.Select(p => new ProjectIdToken(p.id, p.accessToken)).ToList();
+            var idTokenList = new ProjectIdTokenListModel(tokens);
 
             bLocalAndPublicProjectsUpdating = true;
-            Service.RequestProjects(m,
+            Service.RequestProjects(idTokenList,
                 delegate (ProjectModel[] result)
                 {
                     try

@@ -666,11 +666,10 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
             }
         }
 
-        public string[] GetFileNames(string directoryPath)
+        public string[] GetFilePaths(string directoryPath)
         {
             if (!Directory.Exists(directoryPath))
                 return new string[0];
-            // Returns full paths, not bare file names.
             return Directory.GetFiles(directoryPath);
         }
 

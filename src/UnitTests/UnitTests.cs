@@ -60,7 +60,7 @@ namespace QUARALIX.GALVEFEN_App.UnitTests
             // Sends a login meant to be rejected; both callbacks are empty, so nothing here
             // reports the outcome.
             Service.RequestLogin("asdf", "asdf", 
-                (Session callback) => 
+                (Session session) => 
                 {
 
                 }, 

@@ -260,7 +260,7 @@ namespace QUARALIX.GALVEFEN_App.UI.Scripts
 
             // Static event on ManagerBase, shared by all managers, so any manager's busy state
             // drives the loading screen.
-            ManagerBase.OnBussyLoadingChanged += DataManager_OnBussyLoadingChanged;
+            ManagerBase.OnBussyLoadingChanged += ManagerBase_OnBussyLoadingChanged;
 
             BundleManager.OnAssetBundleFinished += BundleManager_OnAssetBundleFinished;
 			BundleManager.OnProjectAssetBundleProgress += BundleManager_OnProjectAssetBundleProgress;
@@ -1027,7 +1027,7 @@ namespace QUARALIX.GALVEFEN_App.UI.Scripts
 		// --------------------------------------------------------------------
 		// Event handlers
 
-		private void DataManager_OnBussyLoadingChanged( bool bLoading )
+		private void ManagerBase_OnBussyLoadingChanged( bool bLoading )
 		{
 			// transit between different loading screens or close if none is in use
 			switch ( CurrentLoadingScreenView )

@@ -11,7 +11,7 @@ namespace QUARALIX.GALVEFEN_App.UI.UIComponents
     {
         public TouchMovementInput MovementInput;
 
-        private const float ROTATION_DRAGDELTA = 2f;
+        private const float AUTO_ROTATION_SPEED = 2f;
 
         private const float MIN_CONTROL_IDLE_TIME = 2f;
         private const float MAX_CONTROL_IDLE_TIME = 30f;  
@@ -41,7 +41,7 @@ namespace QUARALIX.GALVEFEN_App.UI.UIComponents
                 // here; only Stop does.
                 if (currentIdleTime >= totalUsageTime)
                 {
-                    MovementInput.AutoRotationSpeed = ROTATION_DRAGDELTA;
+                    MovementInput.AutoRotationSpeed = AUTO_ROTATION_SPEED;
                 }
             }
         }

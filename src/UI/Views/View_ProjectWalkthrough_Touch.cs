@@ -76,19 +76,19 @@ namespace QUARALIX.GALVEFEN_App.UI.Views
 
                 if ((floors != null) && (floors.Length > 0))
                 {
-                    var minimapSpriteByFloorIndex = new List<KeyValuePair<float, Sprite>>();
+                    var minimapSpritesByFloorHeight = new List<KeyValuePair<float, Sprite>>();
 
                     for (int i = 0; i < floors.Length; i++)
                     {
                         var sprite = ReferencedResources.GetSprite($"{projectIdString}-{i}-minimap");
                         if (sprite != null)
                         {
-                            minimapSpriteByFloorIndex.Add(new KeyValuePair<float, Sprite>(floors[i], sprite));
+                            minimapSpritesByFloorHeight.Add(new KeyValuePair<float, Sprite>(floors[i], sprite));
                         }
                     }
 
                     minimap.Initialize(this.Viewer.transform, this.ProjectProcessor.ModelRoomBounds,
-                        minimapSpriteByFloorIndex);
+                        minimapSpritesByFloorHeight);
                 }
             }
 
