@@ -587,7 +587,7 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
             {
                 LoadProjectById(projectId, accessCodeOrToken);
             }
-            else if (DataHelper.IsCacheExpired(project.lastUpdate, 300))
+            else if (DataHelper.IsCacheExpired(project.lastUpdate, Config.PROJECT_CACHE_TIME_SECONDS))
             {
                 LoadProjectById(projectId, project.accessToken, true);
             }

@@ -243,7 +243,7 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
             bool isNewTheme = false;
 
             // First Request Theme Properties from server
-            if (themeConfig == null || themeConfig.LastUpdated < DateTime.UtcNow.AddMinutes(Config.bIsDevelopmentConfig ? -1 : -60))
+            if (themeConfig == null || themeConfig.LastUpdated < DateTime.UtcNow.AddMinutes(-(Config.bIsDevelopmentConfig ? Config.WEBASSETS_CACHE_TIME_MINUTES_DEV : Config.WEBASSETS_CACHE_TIME_MINUTES)))
             {
                 // A stored config is refetched when older than 60 minutes (1 minute in the
                 // development config). A failed request keeps the stored config and leaves

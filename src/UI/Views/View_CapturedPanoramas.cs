@@ -149,13 +149,13 @@ namespace QUARALIX.GALVEFEN_App.UI.Views
             if (SharingSuccessful)
             {
                 if (!bHasSharedAPano) {
-                    AppManager.Instance.AddPositiveUserExperience(50); //Uxp has increased because of the sharing
+                    AppManager.Instance.AddPositiveUserExperience(Config.USERXP_POS_PROJECT_PANO_SHARED); //Uxp has increased because of the sharing
                 }
                 bHasSharedAPano = true;
             }
             else
             {
-                AppManager.Instance.AddNegativeUserExperience(50); //Uxp has decreased because the sharing failed
+                AppManager.Instance.AddNegativeUserExperience(Config.USERXP_NEG_MINORISSUE); //Uxp has decreased because the sharing failed
             }
         }
         #endregion

@@ -188,9 +188,9 @@ namespace QUARALIX.GALVEFEN_App.UI.Views
                 // Penalty weights: 50 for no internet, otherwise 30 for public and 100 for
                 // non-public projects.
                 if (error == Str.Error_ProjectAssetBundleDownloadFailed_NoInternetConnection)
-                    AppManager.Instance.AddNegativeUserExperience(50);
+                    AppManager.Instance.AddNegativeUserExperience(Config.USERXP_NEG_MINORISSUE);
                 else
-                    AppManager.Instance.AddNegativeUserExperience(this.project.isPublic ? 30 : 100);
+                    AppManager.Instance.AddNegativeUserExperience(this.project.isPublic ? Config.USERXP_NEG_ISSUE_PROJECT_PUBLIC : Config.USERXP_NEG_ISSUE_PROJECT_PRIVATE);
             }
 
             this.bNegativeExperienceApplied = true;

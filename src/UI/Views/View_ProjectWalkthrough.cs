@@ -158,10 +158,10 @@ namespace QUARALIX.GALVEFEN_App.UI.Views
                 // Render time is capped at 300 seconds. Sessions of 10 seconds or less add
                 // nothing. Non-public projects count double: 200 seconds gives 200 if public, 400
                 // if not.
-                int renderTime = Mathf.Min(profiler.TotalRenderTimeInSeconds, 300);
+                int renderTime = Mathf.Min(profiler.TotalRenderTimeInSeconds, Config.USERXP_POS_PROJECT_MAX_SECONDS);
                 if (renderTime > 10)
                 {
-                    int multiplicator = project.isPublic ? 1 : 2;
+                    int multiplicator = project.isPublic ? Config.USERXP_POS_PROJECT_VIEW_PUBLIC_PERSECOND : Config.USERXP_POS_PROJECT_VIEW_PRIVATE_PERSECOND;
                     AppManager.Instance.AddPositiveUserExperience(multiplicator * renderTime);
                 }
             }
