@@ -132,7 +132,7 @@ namespace QUARALIX.GALVEFEN_App
             // All path properties start from the same base directory; the file and folder suffixes
             // are appended at the end of Initialize, so anything reading them before that sees the
             // bare base path.
-            var dataDirectoryPath = WebAssetsDirectoryPath = PanoramaCapturePath = LogFilePath = AssetBundleDirectoryPath = DataDirectoryPath = GetDataDirectoryPath();
+            WebAssetsDirectoryPath = PanoramaCapturePath = LogFilePath = AssetBundleDirectoryPath = DataDirectoryPath = GetDataDirectoryPath();
 
             if (Debug.isDebugBuild)
                 AppInfoString = "DEVELOPMENT BUILD - " + Version.DevVersionString;

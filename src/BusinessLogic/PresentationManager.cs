@@ -318,8 +318,7 @@ namespace QUARALIX.GALVEFEN_App.BusinessLogic
 
         private PresentationData CreatePresentationData(ThemeConfigModel theme)
         {
-            var logo = CreateLogoWebAsset(theme);
-            return CreatePresentationData(theme, logo);
+            return CreatePresentationData(theme, CreateLogoWebAsset(theme));
         }
 
         private PresentationData CreatePresentationData(ThemeConfigModel theme, WebAsset<Sprite> logo)

@@ -467,8 +467,7 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
 				// receives it. Only exceptions thrown by the callback itself are caught here.
 				try
 				{
-                    AssetBundle assetBundle = request.assetBundle;
-                    callback(assetBundle);
+                    callback(request.assetBundle);
 				}
 				catch (Exception ex)
 				{

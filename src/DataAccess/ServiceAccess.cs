@@ -1,4 +1,3 @@
-#pragma warning disable 0692
 using System;
 using System.Text;
 using System.Collections;
@@ -18,7 +17,7 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
     public class ServiceAccess : MonoBehaviour
     {
         private UserDataStore _UserDataStore;
-        private readonly ClassLogger Log = new ClassLogger(typeof(QUARALIX.GALVEFEN_App.DataAccess.ServiceAccess));
+        private readonly ClassLogger Log = new ClassLogger(typeof(ServiceAccess));
 
         /// <summary>
         /// The lookup is done lazily and cached. It returns null when no UserDataStore sits on the
@@ -68,7 +67,7 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
             {
                 StopAllCoroutines();
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 Log.Error(ex, "CancelAllRequests failed.");
             }
@@ -78,7 +77,7 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
         /// Uses the OAuth password grant against the Token endpoint. The form must be url-encoded,
         /// and PostAsync sets that Content-Type explicitly.
         /// </summary>
-        public void RequestLogin(string authName, string password, Action<QUARALIX.GALVEFEN_App.DataAccess.Session> callback, Action<StringTable.Str, object[]> errorCallback)
+        public void RequestLogin(string authName, string password, Action<Session> callback, Action<StringTable.Str, object[]> errorCallback)
         {
             WWWForm form = new WWWForm();
             form.AddField("grant_type", "password");
@@ -92,8 +91,7 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
                     // JsonUtility throws on malformed text. That exception is caught and turned
                     // into Error_InvalidResponse, so the caller always gets one callback or the
                     // other.
-                    QUARALIX.GALVEFEN_App.DataAccess.Session session = JsonUtility.FromJson<QUARALIX.GALVEFEN_App.DataAccess.Session>(result.text);
-                    callback(session);
+                    callback(JsonUtility.FromJson<Session>(result.text));
                 }
                 catch (Exception ex)
                 {
@@ -136,8 +134,7 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
             {
                 try
                 {
-                    T data = JsonUtility.FromJson<T>(result.text);
-                    callback(data);
+                    callback(JsonUtility.FromJson<T>(result.text));
                 }
                 catch (Exception ex)
                 {
@@ -170,8 +167,7 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
             {
                 try
                 {
-                    ProjectModel project = JsonUtility.FromJson<ProjectModel>(result.text);
-                    callback(project);
+                    callback(JsonUtility.FromJson<ProjectModel>(result.text));
                 }
                 catch (Exception ex)
                 {
@@ -223,7 +219,7 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
             {
                 try
                 {
-                    QUARALIX.GALVEFEN_App.DataAccess.CustomRedirect redirect = JsonUtility.FromJson<QUARALIX.GALVEFEN_App.DataAccess.CustomRedirect>(result.text);
+                    CustomRedirect redirect = JsonUtility.FromJson<CustomRedirect>(result.text);
                     // The redirect location is usually outside ServiceUrl, so the second request
                     // carries no Bearer token.
                     DownloadFile(redirect.location, callback, errorCallback, progressCallback);
@@ -420,7 +416,7 @@ namespace QUARALIX.GALVEFEN_App.DataAccess
             using (UnityWebRequest www = UnityWebRequest.Post(url, json))
             {
                 // Encoded as utf-8, as the header declares.
-                UploadHandlerRaw upload = new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(json));
+                UploadHandlerRaw upload = new UploadHandlerRaw(Encoding.UTF8.GetBytes(json));
                 upload.contentType = "application/json; charset=utf-8";
                 www.uploadHandler = upload;
 

@@ -45,8 +45,7 @@ namespace QUARALIX.GALVEFEN_App.Utilities
             }
 
             // Covers the whole texture with the pivot at its centre.
-            Sprite sprite = Sprite.Create(texture, new Rect(0f, 0f, (float)texture.width, (float)texture.height), new Vector2(0.5f, 0.5f));
-            return sprite;
+            return Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
         }
     }
 }

@@ -336,9 +336,7 @@ namespace QUARALIX.GALVEFEN_App.ProjectAssets.Scripts
                     name = "M_" + group
                 };
 
-                string texture = styleSettings[CSV_TEXTURE].ToString();
-
-                ApplyTexture(material, texture);
+                ApplyTexture(material, styleSettings[CSV_TEXTURE].ToString());
 
                 // Apply color
                 Color color = Color.white;

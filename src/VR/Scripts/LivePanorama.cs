@@ -419,16 +419,14 @@ namespace QUARALIX.GALVEFEN_App.VR.Scripts
         private int GetQualityLevelIndex(string qualitySettingName)
         {
             // Returns -1 when no quality preset has this name.
-            int qualityLevel = Array.IndexOf(QualitySettings.names, qualitySettingName);
-            return qualityLevel;
+            return Array.IndexOf(QualitySettings.names, qualitySettingName);
         }
 
         // We sometimes switch the Quality Preset used to apply graphical effects based on the
         // current state..
         private void ApplyQuality(int qualityLevel)
         {
-            int currqLevel = QualitySettings.GetQualityLevel();
-            if ( qualityLevel != currqLevel )
+            if ( qualityLevel != QualitySettings.GetQualityLevel() )
             {
                 // Skips the call when the level is unchanged; true also applies expensive changes
                 // such as anti-aliasing.

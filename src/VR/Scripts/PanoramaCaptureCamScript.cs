@@ -49,7 +49,6 @@ namespace QUARALIX.GALVEFEN_App.VR.Scripts
 		// Hack: We disable the Camera comonent to prevent Unity's Overlay-Camera maechanism from interfering by auto-rendering an overlay.:
 		private IEnumerator Capture_Async()
 		{
-			float stopWatchTime = Time.realtimeSinceStartup;
 			this.OnReportPanoramaCaptureProgress (0f);
 
 			// Force low-quality before capture, in order to speed things up:

@@ -149,7 +149,7 @@ namespace QUARALIX.GALVEFEN_App.VR.Scripts
 			this.Log.Info ("Project {0}-{1}: Mode = {2}; Duration = {3} sec; {4} Frames/{5} sec = {6} FPS; MinFPS = {7}; MaxFPS = {8}; Battery/10min = {9}%", 
 				Config.ProjectIdString (this.project.id), this.project.UsedBundleVersion, renderMode,
 				Mathf.RoundToInt (this.totalRenderTime),
-				Mathf.RoundToInt (this.measuredFrameCount), Mathf.RoundToInt (this.measuredFrameTime), Mathf.RoundToInt (averageFrameRate),
+				this.measuredFrameCount, Mathf.RoundToInt (this.measuredFrameTime), Mathf.RoundToInt (averageFrameRate),
 				Mathf.RoundToInt(this.currMinFPS), Mathf.RoundToInt(this.currMaxFPS),
 				drainIn10Min >= 0 ? drainIn10Min.ToString() : "?");
 

@@ -21,7 +21,6 @@ namespace QUARALIX.GALVEFEN_App.VR.Scripts
 
         private void Start()
         {
-            this.VRHUDEnabled = this.VRHUDEnabled;
             // The HUD only shows if VRHUDEnabled was set before Start runs.
             this.vrHUD.gameObject.SetActive(this.VRHUDEnabled);
 
