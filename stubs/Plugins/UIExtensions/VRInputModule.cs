@@ -5,8 +5,6 @@ namespace UnityEngine.UI.Extensions
     {
         public static Vector3 cursorPosition;
 
-        public static GameObject pointerTarget { get; private set; }
-
         public static void PointerSubmit(GameObject obj)
         {
             Button button = obj.GetComponent<Button>();
@@ -16,13 +14,10 @@ namespace UnityEngine.UI.Extensions
 
         public static void PointerEnter(GameObject obj)
         {
-            pointerTarget = obj;
         }
 
         public static void PointerExit(GameObject obj)
         {
-            if (pointerTarget == obj)
-                pointerTarget = null;
         }
     }
 }

@@ -65,7 +65,6 @@ namespace UnityEngine
 
         public static void OpenURL(string url)
         {
-            Engine.OpenedUrls.Add(url);
             Console.WriteLine("[OpenURL] " + url);
         }
 

@@ -15,8 +15,6 @@ namespace UnityEngine
         /// <summary>Stand-in only: the scene this root object belongs to (Engine.ActiveScene when it became a root).</summary>
         public string StandInScene;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;

@@ -49,8 +49,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) { Engine.ScheduleDestroy(obj, 0f); }
 
-        public static void Destroy(Object obj, float t) { Engine.ScheduleDestroy(obj, t); }
-
         public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 
         public static T Instantiate<T>(T original) where T : Object

@@ -72,9 +72,8 @@ namespace UnityEngine.StandIn
             if (typeof(Transform).IsAssignableFrom(type))
                 return go.transform;
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type required in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (required != null && go.GetComponent(required) == null)
-                        AddComponent(go, required);
+                if (go.GetComponent(req.m_Type0) == null)
+                    AddComponent(go, req.m_Type0);
             Component c = CreateComponent(go, type);
             FillPrefabData(c);
             Action<Component> listeners;
@@ -360,15 +359,6 @@ namespace UnityEngine.StandIn
                     Step(co);
             }
             coroutines.RemoveAll(co => co.done || co.owner.destroyed);
-        }
-
-        /// <summary>True while a coroutine waits for WaitForSeconds or a delayed Destroy is due: time must pass (frames) for it.</summary>
-        public static bool HasPendingTimers
-        {
-            get
-            {
-                return pendingDestroys.Count > 0 || coroutines.Exists(co => !co.done && co.waitingOn is WaitForSeconds);
-            }
         }
     }
 }

@@ -128,7 +128,6 @@ namespace UnityEngine
                 const float deg = (float)(180.0 / Math.PI);
                 return new Vector3(Mathf.Repeat(ex * deg, 360f), Mathf.Repeat(ey * deg, 360f), Mathf.Repeat(ez * deg, 360f));
             }
-            set { this = Euler(value); }
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b)

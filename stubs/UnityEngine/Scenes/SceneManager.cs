@@ -42,11 +42,6 @@ namespace UnityEngine.SceneManagement
             return loaded.Contains(name) ? new Scene(name) : default(Scene);
         }
 
-        public static Scene GetActiveScene()
-        {
-            return new Scene(Engine.ActiveScene);
-        }
-
         public static bool SetActiveScene(Scene scene)
         {
             if (!scene.isLoaded)

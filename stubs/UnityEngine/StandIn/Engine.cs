@@ -68,9 +68,6 @@ namespace UnityEngine.StandIn
         /// <summary>Set by Application.Quit.</summary>
         public static bool QuitRequested;
 
-        /// <summary>Application.OpenURL's calls, in order.</summary>
-        public static readonly List<string> OpenedUrls = new List<string>();
-
         /// <summary>SystemInfo.batteryLevel of the simulated phone.</summary>
         public static float BatteryLevel = 0.8f;
 
