@@ -47,7 +47,7 @@ namespace UnityEngine
 
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
-        public static void Destroy(Object obj) { Engine.ScheduleDestroy(obj, 0f); }
+        public static void Destroy(Object obj) { Engine.ScheduleDestroy(obj); }
 
         public static void DestroyImmediate(Object obj) { Engine.DestroyNow(obj); }
 

@@ -14,7 +14,7 @@ namespace UnityEngine.StandIn
         private static readonly List<GameObject> objects = new List<GameObject>();
         private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         private static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        private static readonly List<KeyValuePair<Object, double>> pendingDestroys = new List<KeyValuePair<Object, double>>();
+        private static readonly List<Object> pendingDestroys = new List<Object>();
         private static readonly Dictionary<Type, MethodInfo[]> messageCache = new Dictionary<Type, MethodInfo[]>();
 
         /// <summary>Root objects of all scenes, in creation order.</summary>
@@ -176,10 +176,10 @@ namespace UnityEngine.StandIn
             }
         }
 
-        internal static void ScheduleDestroy(Object obj, float delay)
+        internal static void ScheduleDestroy(Object obj)
         {
             if (obj != null)
-                pendingDestroys.Add(new KeyValuePair<Object, double>(obj, time + delay));
+                pendingDestroys.Add(obj);
         }
 
         internal static void DestroyNow(Object obj)
@@ -258,10 +258,10 @@ namespace UnityEngine.StandIn
 
         private static void RunDestroys()
         {
-            List<KeyValuePair<Object, double>> due = pendingDestroys.FindAll(p => p.Value <= time + 1e-6);
-            pendingDestroys.RemoveAll(p => p.Value <= time + 1e-6);
-            foreach (KeyValuePair<Object, double> p in due)
-                DestroyNow(p.Key);
+            List<Object> due = new List<Object>(pendingDestroys);
+            pendingDestroys.Clear();
+            foreach (Object obj in due)
+                DestroyNow(obj);
         }
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
